@@ -1,0 +1,13 @@
+using UnityEngine;
+
+public class PagePause : PageBase
+{
+	public override void OnOpen()
+	{
+		base.OnOpen();
+
+		// Whichever player pressed Start becomes the sole owner of menu input while paused.
+		int playerIdx = MonoBehaviourSingleton<InputMenus>.instance.GetActionSource(MenuAction.Start);
+		MonoBehaviourSingleton<InputMenus>.instance.SetSingleOwner(true, playerIdx);
+	}
+}
