@@ -115,9 +115,10 @@ public class DebugMenu : MonoBehaviourSingleton<DebugMenu>
     public static float Slider(float value, float min, float max, float step)
     {
         value = GUILayout.HorizontalSlider(value, min, max);
-        // Snaps down to the step grid from min, e.g. min 0, step 0.25, raw 0.6 gives 0.5. A step
-        // of zero divides by zero.
-        value = min + Mathf.Floor((value - min) / step) * step;
+        // Snaps down to the step grid from min, e.g. min 0, step 0.25, raw 0.6 gives 0.5. The small
+        // margin keeps a value already on the grid from losing a step to float error. A step of
+        // zero divides by zero.
+        value = min + Mathf.Floor((value - min) / step + 0.001f) * step;
         return value;
     }
 }

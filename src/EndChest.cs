@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// Runs one player's ending chest. The lid opens after a delay and the player's treasures drop in
@@ -107,11 +108,8 @@ public class EndChest : MonoBehaviour
             }
         }
 
-        // Shuffle
-        m_treasures.Sort(delegate (int x, int y)
-        {
-            return UnityEngine.Random.value < 0.5f ? -1 : 1;
-        });
+        // Shuffle by random keys: a Sort with a random comparer throws on more than 16 items.
+        m_treasures = m_treasures.OrderBy(x => UnityEngine.Random.value).ToList();
 
         // Reset
         m_items = new List<Item>();

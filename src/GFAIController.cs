@@ -46,6 +46,18 @@ public class GFAIController : MonoBehaviour
         // Integer Range excludes the max, so about one chance in 99 per frame while more than 4 m
         // away.
         bool jump = navigationFar && Random.Range(1, 100) == 1;
+
+        // Hand the move to the character, in the order Player.UpdateInPlay uses.
+        m_character.ResetLocomotion();
+        m_character.ComputeGroundInfo();
+        m_character.ComputeMove(dist2target > 0f, direction, crouch, run);
+        if (jump)
+        {
+            m_character.Jump();
+        }
+        m_character.ComputeFall();
+        m_character.ComputeVelocity();
+        m_character.ApplyAnimation();
     }
 
     private void OnReach()

@@ -87,6 +87,18 @@ public class GFPlayerController : MonoBehaviour
         bool crouch = (Input.GetAxis(ctrl + "Crouch") > 0.0f);
         bool jump = (Input.GetAxis(ctrl + "Jump") > 0.0f);
         bool fireTouch = (Input.GetAxis(ctrl + "Fire") > 0.0f);
+
+        // Hand the input to the character, in the order Player.UpdateInPlay uses.
+        Vector3 direction = (forward * crossV + new Vector3(forward.z, 0.0f, -forward.x) * crossH).normalized;
+        m_character.ComputeGroundInfo();
+        m_character.ComputeMove(crossH != 0.0f || crossV != 0.0f, direction, crouch, run);
+        if (jump)
+        {
+            m_character.Jump();
+        }
+        m_character.ComputeFall();
+        m_character.ComputeVelocity();
+        m_character.ApplyAnimation();
     }
 
     public void SetMoveEnabled(bool enabled)

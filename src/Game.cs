@@ -206,6 +206,11 @@ public class Game : MonoBehaviourSingleton<Game>
             // Ending is run as level 1; other scenes take their index from SceneAccess.
             MonoBehaviourSingleton<Game>.instance.m_progression.m_level = isEnding ? 1 : m_sceneAccess.GetSceneIndexFromName(m_sceneName);
             Debug.Log("Fast started scene " + m_sceneName + " (lev=" + MonoBehaviourSingleton<Game>.instance.m_progression.m_level + ")");
+            // OnInit switched the scene's roots off (DisableWorkScenes); they come back on for its page.
+            foreach (GameObject root in SceneManager.GetSceneByName(m_sceneName).GetRootGameObjects())
+            {
+                root.SetActive(true);
+            }
             // Makes the level scene active, so GameObjects created from now on go into it.
             SceneManager.SetActiveScene(SceneManager.GetSceneByName(m_sceneName));
         }

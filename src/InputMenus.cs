@@ -50,7 +50,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
         }
     }
 
-    public void SetSingleOwner(bool singleOwner, int device)
+    public void SetSingleOwner(bool singleOwner, int device = -1)
     {
         m_singleOwner = singleOwner;
         m_ownerDevice = device;

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class ItemsManager : MonoBehaviourSingleton<ItemsManager>
@@ -71,8 +72,8 @@ public class ItemsManager : MonoBehaviourSingleton<ItemsManager>
 	{
 		GameObject parent = new GameObject("Items");
 
-		List<ItemSpawner> spawners = new List<ItemSpawner>(m_spawners);
-		spawners.Sort((x, y) => Random.value < 0.5f ? -1 : 1);
+		// Shuffled by random keys: a Sort with a random comparer throws on more than 16 items.
+		List<ItemSpawner> spawners = m_spawners.OrderBy(x => Random.value).ToList();
 
 		LevelConfig level = PageGame.instance.m_levelConfig;
 		// The int overload excludes the max, so the defaults give 12 to 15 wood. Each spawner in
@@ -359,8 +360,7 @@ public class ItemsManager : MonoBehaviourSingleton<ItemsManager>
 	{
 		if (m_spawnersWork.Count > 0)
 		{
-			m_spawnersWork.Sort((x, y) => Random.value < 0.5f ? -1 : 1);
-			return RespawnItemAtSpawner(m_spawnersWork[0]);
+			return RespawnItemAtSpawner(m_spawnersWork[Random.Range(0, m_spawnersWork.Count)]);
 		}
 
 		return false;

@@ -60,3 +60,24 @@ public struct PlayerActionState
         m_timeRep = 1.0f;
     }
 }
+
+/// <summary>
+/// The names the players' scripts read the actions under.
+/// </summary>
+public enum PlayerInput
+{
+    MoveH = PlayerAction.MoveH,
+    MoveV = PlayerAction.MoveV,
+    BottomRight = PlayerAction.Action1,
+    BottomLeft = PlayerAction.Action2
+}
+
+public enum ActionID
+{
+    Assign = PlayerAction.Action1
+}
+
+public class JoypadButton
+{
+    public const int Jump = PlayerAction.Action1;
+}

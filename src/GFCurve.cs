@@ -1,0 +1,7 @@
+public enum GFCurve
+{
+    Linear,
+    EasyIn,
+    EasyOut,
+    EasyOut3
+}

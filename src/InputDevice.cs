@@ -1,0 +1,5 @@
+public enum InputDevice
+{
+    Joystick,
+    Keyboard
+}

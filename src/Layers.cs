@@ -1,0 +1,4 @@
+public enum Layers
+{
+    Default = 0
+}

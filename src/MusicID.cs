@@ -1,0 +1,5 @@
+public enum MusicID
+{
+    None = -1,
+    Default = 0
+}

@@ -1,0 +1,6 @@
+public enum PlayerUnderwaterState
+{
+    Normal,
+    Half,
+    Full
+}

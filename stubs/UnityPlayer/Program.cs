@@ -1,0 +1,154 @@
+// Stand-in of the Unity player: starts the Main scene and runs frames at a fixed step from typed commands.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using TMPro;
+
+public static class Host
+{
+    /// <summary>
+    /// Loads Main (and a fast-start scene next to it) as the player does before the first frame.
+    /// </summary>
+    public static void Boot(string dataPath, int joysticks = 2, string fastStart = null)
+    {
+        PlayerLoop.Reset();
+        Application.persistentDataPath = dataPath;
+        Input.SetJoystickNames(Enumerable.Range(1, joysticks).Select(i => "Gamepad " + i).ToArray());
+        Scenes.Register();
+        PlayerLoop.LoadScene("Main");
+        if (fastStart != null)
+        {
+            PlayerLoop.LoadScene(fastStart);
+            MonoBehaviourSingleton<Game>.instance.m_startLevelFast = true;
+        }
+    }
+
+    public static void Frames(int count)
+    {
+        for (int i = 0; i < count; i++)
+        {
+            PlayerLoop.Step();
+        }
+    }
+
+    /// <summary>
+    /// Runs one typed command; false once the player quits.
+    /// </summary>
+    public static bool Run(string line)
+    {
+        string[] words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+        string argument = words.Length > 1 ? words[1] : string.Empty;
+        switch (words.Length > 0 ? words[0] : string.Empty)
+        {
+        case "wait":
+            Frames(int.Parse(argument));
+            break;
+        case "press":
+            Press(argument);
+            break;
+        case "click":
+            GUILayout.Click(argument);
+            Frames(1);
+            break;
+        case "show":
+            Show();
+            break;
+        case "pause":
+        case "resume":
+            PlayerLoop.SendApplicationPause(words[0] == "pause");
+            break;
+        case "quit":
+            PlayerLoop.SendApplicationQuit();
+            return false;
+        case "":
+            break;
+        default:
+            Console.WriteLine("Unknown command: " + line);
+            break;
+        }
+        return true;
+    }
+
+    /// <summary>
+    /// "NAMES [N]": holds the keys or inputs joined by '+' for N frames, then releases them for one.
+    /// An input name may take a value, as in J1StickLX=-1.
+    /// </summary>
+    static void Press(string argument)
+    {
+        string[] parts = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+        int frames = parts.Length > 1 ? int.Parse(parts[1]) : 1;
+        foreach (string name in parts[0].Split('+'))
+        {
+            string[] pair = name.Split('=');
+            KeyCode key;
+            if (pair.Length == 1 && Enum.TryParse(name, out key))
+            {
+                Input.SetKey(key, true);
+            }
+            else
+            {
+                Input.SetAxis(pair[0], pair.Length > 1 ? float.Parse(pair[1], System.Globalization.CultureInfo.InvariantCulture) : 1.0f);
+            }
+        }
+        Frames(frames);
+        Input.ReleaseAll();
+        Frames(1);
+    }
+
+    static void Show()
+    {
+        Console.WriteLine("Pages: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<PageBase>().Where(p => p.IsOpen()).Select(p => p.name)));
+        foreach (Player player in UnityEngine.Object.FindObjectsOfType<Player>())
+        {
+            Console.WriteLine("  Player " + (player.m_id + 1) + " at " + player.transform.position);
+        }
+        foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.text != string.Empty))
+        {
+            Console.WriteLine("  " + text.name + ": " + text.text.Replace("\n", " | "));
+        }
+        foreach (TextMeshProUGUI text in UnityEngine.Object.FindObjectsOfType<TextMeshProUGUI>().Where(t => t.text != string.Empty))
+        {
+            Console.WriteLine("  " + text.name + ": " + text.text);
+        }
+        if (DebugMenu.Open())
+        {
+            Console.WriteLine("Debug menu: " + string.Join(" / ", GUILayout.Drawn));
+        }
+    }
+
+    public static int Main(string[] args)
+    {
+        string data = Path.Combine(Path.GetTempPath(), "party-game-data");
+        int joysticks = 2;
+        string fastStart = null;
+        for (int i = 0; i + 1 < args.Length; i += 2)
+        {
+            switch (args[i])
+            {
+            case "--joysticks":
+                joysticks = int.Parse(args[i + 1]);
+                break;
+            case "--fast-start":
+                fastStart = args[i + 1];
+                break;
+            case "--data":
+                data = args[i + 1];
+                break;
+            }
+        }
+
+        Boot(data, joysticks, fastStart);
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            if (!Run(line))
+            {
+                return 0;
+            }
+        }
+        Run("quit");
+        return 0;
+    }
+}
