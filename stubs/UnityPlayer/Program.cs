@@ -25,14 +25,6 @@ public static class Host
         }
     }
 
-    public static void Frames(int count)
-    {
-        for (int i = 0; i < count; i++)
-        {
-            PlayerLoop.Step();
-        }
-    }
-
     /// <summary>
     /// Runs one typed command; false once the player quits.
     /// </summary>
@@ -43,14 +35,14 @@ public static class Host
         switch (words.Length > 0 ? words[0] : string.Empty)
         {
         case "wait":
-            Frames(int.Parse(argument));
+            PlayerLoop.Step(int.Parse(argument));
             break;
         case "press":
             Press(argument);
             break;
         case "click":
             GUILayout.Click(argument);
-            Frames(1);
+            PlayerLoop.Step();
             break;
         case "show":
             Show();
@@ -92,9 +84,9 @@ public static class Host
                 Input.SetAxis(pair[0], pair.Length > 1 ? float.Parse(pair[1], System.Globalization.CultureInfo.InvariantCulture) : 1.0f);
             }
         }
-        Frames(frames);
+        PlayerLoop.Step(frames);
         Input.ReleaseAll();
-        Frames(1);
+        PlayerLoop.Step();
     }
 
     static void Show()

@@ -1,0 +1,29 @@
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+using Xunit;
+
+public class StartupTests : GameTest
+{
+    [Fact]
+    public void SavedConfigIsAppliedAndTheIntroLeadsToTheMenuWithItsMusic()
+    {
+        ConfigData saved = new ConfigData();
+        saved.m_musicVolume = 1;
+        Application.persistentDataPath = m_data;
+        Storage.Save(ref saved, "config.cfg");
+
+        Boot();
+        Run("wait 30");
+        Assert.Equal(new[] { "PageLogo" }, OpenPages());
+        Assert.Equal(1, MonoBehaviourSingleton<Config>.instance.m_data.m_musicVolume);
+
+        Run("wait 300");
+        Assert.Equal(new[] { "PageMain" }, OpenPages());
+        Assert.True(SceneManager.GetSceneByName("Menu").isLoaded);
+        AudioSource music = MonoBehaviourSingleton<AudioManager>.instance.GetComponent<AudioSource>();
+        Assert.True(music.isPlaying);
+        Assert.Equal(0.1f, music.volume, 3);
+    }
+}
