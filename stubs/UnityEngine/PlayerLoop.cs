@@ -18,8 +18,13 @@ namespace UnityEngine
         /// <summary>Registers the code that creates the objects of a scene; LoadScene and SceneManager.LoadSceneAsync run it.</summary>
         public static void RegisterScene(string name, Action build) { s_builders[name] = build; }
 
-        /// <summary>Loads a registered scene now (additively); the first scene loaded becomes the active one.</summary>
-        public static void LoadScene(string name) { SceneManager.LoadNow(name); }
+        /// <summary>Loads registered scenes now (additively) and together, so their objects wake once all are built, as the scenes open in the editor do; the first scene loaded becomes the active one.</summary>
+        public static void LoadScene(params string[] names)
+        {
+            Engine.BeginBatch();
+            try { foreach (string name in names) SceneManager.LoadNow(name); }
+            finally { Engine.EndBatch(); }
+        }
 
         /// <summary>Runs one frame of 1/60 s of unscaled time.</summary>
         public static void Step()

@@ -17,10 +17,9 @@ public static class Host
         Application.persistentDataPath = dataPath;
         Input.SetJoystickNames(Enumerable.Range(1, joysticks).Select(i => "Gamepad " + i).ToArray());
         Scenes.Register();
-        PlayerLoop.LoadScene("Main");
+        PlayerLoop.LoadScene(fastStart != null ? new[] { "Main", fastStart } : new[] { "Main" });
         if (fastStart != null)
         {
-            PlayerLoop.LoadScene(fastStart);
             MonoBehaviourSingleton<Game>.instance.m_startLevelFast = true;
         }
     }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -22,8 +23,11 @@ public abstract class GameTest : IDisposable
         PageGame.instance = null;
         PageControls.instance = null;
         typeof(Game).GetField("m_showHelp", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, true);
+        typeof(DebugMenu).GetField("m_active", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+        ((Dictionary<string, bool>)typeof(DebugMenu).GetField("m_groups", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         Config.DevMode = false;
         WaveGenerator.m_enabled = true;
+        WaveGenerator.m_forcedLevel = 0.0f;
         Host.Boot(m_data, joysticks, fastStart);
         UnityEngine.Random.InitState(7);
     }
