@@ -127,7 +127,6 @@ namespace UnityEngine
             float cur = GetFloat(id);
             m_params[id] = dampTime <= 0f ? v : cur + (v - cur) * Mathf.Clamp01(deltaTime / dampTime);
         }
-        public float GetFloat(string name) { return GetFloat(StringToHash(name)); }
         public float GetFloat(int id) { object v; return m_params.TryGetValue(id, out v) && v is float f ? f : 0f; }
         public void Play(string stateName) { currentState = stateName; }
         public void CrossFade(string stateName, float transitionDuration) { currentState = stateName; }

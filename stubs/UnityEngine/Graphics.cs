@@ -77,7 +77,6 @@ namespace UnityEngine
         public Material(string name) { this.name = name; }
         internal Material() { }
         public void SetTexture(string prop, Texture t) { if (prop == "_MainTex") mainTexture = t; else m_props[prop] = t; }
-        public Texture GetTexture(string prop) { object v; return prop == "_MainTex" ? mainTexture : m_props.TryGetValue(prop, out v) ? v as Texture : null; }
     }
 
     public class Sprite : Object

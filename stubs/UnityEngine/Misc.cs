@@ -10,7 +10,6 @@ namespace UnityEngine
     public static class Debug
     {
         public static void Log(object message) { Console.WriteLine(message); }
-        public static void LogWarning(object message) { Console.WriteLine("Warning: " + message); }
         public static void LogError(object message) { Console.WriteLine("Error: " + message); }
         public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
     }
@@ -29,7 +28,6 @@ namespace UnityEngine
             get { return s_persistentDataPath ?? (s_persistentDataPath = DefaultDataPath()); }
             set { s_persistentDataPath = value; }
         }
-        public static void SetPersistentDataPath(string path) { s_persistentDataPath = path; }
         static string DefaultDataPath()
         {
             string root = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);

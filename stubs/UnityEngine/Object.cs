@@ -208,7 +208,6 @@ namespace UnityEngine
             get { return m_enabled; }
             set { if (m_enabled != value) { m_enabled = value; Engine.OnEnabledChanged(this); } }
         }
-        public bool isActiveAndEnabled { get { return m_enabled && m_gameObject.activeInHierarchy; } }
     }
 
     public class MonoBehaviour : Behaviour

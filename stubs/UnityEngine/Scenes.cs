@@ -52,7 +52,6 @@ namespace UnityEngine.SceneManagement
 
         public static int sceneCount { get { return s_scenes.Count; } }
         public static Scene GetSceneAt(int index) { return new Scene(s_scenes[index]); }
-        public static Scene GetActiveScene() { return new Scene(Engine.ActiveScene); }
         public static Scene GetSceneByName(string name)
         {
             foreach (SceneData s in s_scenes) if (s.m_name == name) return new Scene(s);

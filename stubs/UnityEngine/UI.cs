@@ -7,8 +7,6 @@ namespace UnityEngine
 {
     public class GUIStyle
     {
-        public int fontSize;
-        public Color textColor = Color.white;
     }
 
     public class GUISkin
@@ -82,8 +80,6 @@ namespace UnityEngine.Events
     {
         List<UnityAction> m_calls = new List<UnityAction>();
         public void AddListener(UnityAction call) { m_calls.Add(call); }
-        public void RemoveListener(UnityAction call) { m_calls.Remove(call); }
-        public void RemoveAllListeners() { m_calls.Clear(); }
         public void Invoke() { foreach (UnityAction a in m_calls.ToArray()) a(); }
     }
 }
