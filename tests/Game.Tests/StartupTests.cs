@@ -26,4 +26,17 @@ public class StartupTests : GameTest
         Assert.True(music.isPlaying);
         Assert.Equal(0.1f, music.volume, 3);
     }
+
+    [Fact]
+    public void APressSkipsTheIntroButNotInItsFirstHalfSecond()
+    {
+        Boot();
+        // The intro's clock starts once the fade in is over, about half a second in.
+        Run("wait 40", "press Return", "wait 20");
+        Assert.Equal(new[] { "PageLogo" }, OpenPages());
+
+        // Well before the two-second time-out would get there.
+        Run("wait 20", "press Return", "wait 80");
+        Assert.Equal(new[] { "PageMain" }, OpenPages());
+    }
 }
