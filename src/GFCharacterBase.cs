@@ -495,6 +495,8 @@ public class GFCharacterBase : MonoBehaviour
 
     public void ComputeFall()
     {
+        ComputeJump();
+
         // start fall ?
         if (m_stance != Stance.Fall && !IsGrounded() && !IsClimbing() && m_verticalVelocity <= 0f && m_groundDist > 0.4f)
         {

@@ -46,7 +46,7 @@ public class GFCharacterCamera : MonoBehaviour
         player = transform;
         cam = m_camera;
 
-        relCameraPos = transform.position - player.position;
+        relCameraPos = cam.position - player.position;
         relCameraPosMag = relCameraPos.magnitude - 0.5f;
 
         smoothPivotOffset = pivotOffset;

@@ -203,8 +203,8 @@ public class Game : MonoBehaviourSingleton<Game>
         m_sceneName = sceneName;
         if (m_sceneName != string.Empty)
         {
-            // Ending is run as level 1; other scenes take their index from SceneAccess.
-            MonoBehaviourSingleton<Game>.instance.m_progression.m_level = isEnding ? 1 : m_sceneAccess.GetSceneIndexFromName(m_sceneName);
+            // Ending is run as the first level (index 0); other scenes take their index from SceneAccess.
+            MonoBehaviourSingleton<Game>.instance.m_progression.m_level = isEnding ? 0 : m_sceneAccess.GetSceneIndexFromName(m_sceneName);
             Debug.Log("Fast started scene " + m_sceneName + " (lev=" + MonoBehaviourSingleton<Game>.instance.m_progression.m_level + ")");
             // OnInit switched the scene's roots off (DisableWorkScenes); they come back on for its page.
             foreach (GameObject root in SceneManager.GetSceneByName(m_sceneName).GetRootGameObjects())
@@ -360,6 +360,9 @@ public class Game : MonoBehaviourSingleton<Game>
             go.SetActive(false);
         }
         m_gameCamera = null;
+        // Release the camera manager, so the next scene is seen from its own camera until a pose is set again.
+        MonoBehaviourSingleton<CameraManager>.instance.m_active = false;
+        MonoBehaviourSingleton<CameraManager>.instance.m_isBlending = false;
 
         // Force screen to pitch black using loading camera
         go = m_sceneAccess.Find("LoadingCamera");
@@ -441,7 +444,11 @@ public class Game : MonoBehaviourSingleton<Game>
 
     void DoneSceneFX()
     {
-        // Reset parents
+        // Reset parents: effects still playing go back to their pools before the scene takes them.
+        foreach (FXObj fx in MonoBehaviourSingleton<FXManager>.instance.m_fxParent.GetComponentsInChildren<FXObj>(true))
+        {
+            fx.DestroyFX();
+        }
         MonoBehaviourSingleton<FXManager>.instance.m_fxParent = null;
 
         // Voices
@@ -649,6 +656,11 @@ public class Game : MonoBehaviourSingleton<Game>
                 if (DebugMenu.Button("Waves " + (WaveGenerator.m_enabled ? "ON" : "OFF")))
                 {
                     WaveGenerator.m_enabled = !WaveGenerator.m_enabled;
+                }
+
+                if (DebugMenu.Button("Debug camera " + (PageGame.instance.m_debugCameraOn ? "ON" : "OFF")))
+                {
+                    PageGame.instance.m_debugCameraOn = !PageGame.instance.m_debugCameraOn;
                 }
 
                 DebugMenu.Label("Waves forced level");

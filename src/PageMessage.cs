@@ -71,6 +71,16 @@ public class PageMessage : PageBase
 		Utils.FindChild(instance.transform, "ButtonContinue").gameObject.SetActive(continueActive);
 	}
 
+	public override void OnClose()
+	{
+		base.OnClose();
+
+		if (m_options != null && m_options.m_closeCallback != null)
+		{
+			m_options.m_closeCallback();
+		}
+	}
+
 	public override void OnUpdate()
 	{
 		if (m_options != null)

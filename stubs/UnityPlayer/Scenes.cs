@@ -302,6 +302,12 @@ public static class Scenes
         Make<Water>("Water", null, new Vector3(0.0f, -5.0f, 0.0f));
         Make<WaveGenerator>("WaveGenerator");
         MainCamera(new Vector3(0.0f, 12.0f, -12.0f), new Vector3(45.0f, 0.0f, 0.0f));
+        // The fly-through's start pose; its first child camera gives the end pose. Only its poses are read.
+        Camera debugCamera = MakeCamera("DebugCamera", new Vector3(0.0f, 20.0f, -30.0f), new Vector3(30.0f, 0.0f, 0.0f));
+        Camera debugCameraEnd = MakeCamera("DebugCameraEnd", Vector3.zero, new Vector3(15.0f, 0.0f, 0.0f), debugCamera.transform);
+        debugCameraEnd.transform.position = new Vector3(0.0f, 4.0f, -8.0f);
+        debugCameraEnd.fieldOfView = 40.0f;
+        debugCamera.gameObject.SetActive(false);
     }
 
     static void BuildEnding()

@@ -73,6 +73,8 @@ public class EndingTests : GameTest
 
         Run("press J1ButtonA", "wait 100");
         Assert.Equal(new[] { "PageMain" }, OpenPages());
+        // The menu is seen from its own camera, not from the ending's last pose.
+        Assert.Equal(new Vector3(0.0f, 2.0f, -8.0f), Camera.main.transform.position);
     }
 
     [Fact]
@@ -144,6 +146,7 @@ public class EndingTests : GameTest
         Assert.True(Game.m_progression.m_levelSuccessful);
         Assert.Equal(Game.m_playerProfiles.Select(p => p.GetTreasureScore()), ChestValues());
         Assert.Equal(new[] { "FINDER 11", "WINNER 15", "KEEPER 13", "BEGGAR 7" }, Badges());
+        Assert.Equal(0, Game.m_progression.m_level);
     }
 
     [Fact]

@@ -211,7 +211,8 @@ public class MenuTests : GameTest
     {
         ToMenu();
         List<string[]> seen = new List<string[]>();
-        PageMessage.Show("Saved!", new PageMessage.Options { m_timeout = 0.5f, m_timeoutCallback = () => seen.Add(OpenPages()) });
+        int closes = 0;
+        PageMessage.Show("Saved!", new PageMessage.Options { m_timeout = 0.5f, m_timeoutCallback = () => seen.Add(OpenPages()), m_closeCallback = () => closes++ });
         Run("wait 25");
         Assert.Equal(new[] { "PageMain", "PageMessage" }, OpenPages());
         Assert.Equal("Saved!", PageMessage.instance.transform.Find("Text").GetComponent<Text>().text);
@@ -219,6 +220,7 @@ public class MenuTests : GameTest
         Assert.Empty(seen);
         Run("wait 10");
         Assert.Equal(new[] { "PageMain" }, Assert.Single(seen));
+        Assert.Equal(1, closes);
         Assert.Equal(new[] { "PageMain" }, OpenPages());
 
         PageMessage.Show("Hello");

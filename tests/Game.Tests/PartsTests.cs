@@ -245,6 +245,18 @@ public class PartsTests : GameTest
         gap = point - soldier.transform.position;
         gap.y = 0f;
         Assert.True(gap.magnitude < 0.1f);
+
+        // Against a wall the feet keep their contact: a jump still lands, and the camera comes in front of the wall.
+        GameObject wall = new GameObject("Wall");
+        wall.transform.position = player.transform.position + new Vector3(0f, 1f, -0.4f);
+        wall.AddComponent<BoxCollider>().size = new Vector3(4f, 4f, 0.1f);
+        Input.SetAxis("P1Jump", 1f);
+        Run("wait 1");
+        Input.ReleaseAll();
+        Run("wait 120");
+        Assert.True(player.GetComponent<GFCharacterBase>().IsStanding());
+        Assert.Equal(0f, player.transform.position.y, 1);
+        Assert.True(view.position.z > wall.transform.position.z, view.position + " behind " + wall.transform.position);
     }
 
     [Fact]

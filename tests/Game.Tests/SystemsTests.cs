@@ -159,27 +159,28 @@ public class SystemsTests : GameTest
     }
 
     [Fact]
-    public void DebugCameraFliesFromItsStartPoseToItsChildPose()
+    public void EffectsStillPlayingWhenALevelEndsGoBackToTheirPool()
     {
-        ToMenu();
-        Run("press J1ButtonA", "wait 200");
-        Assert.Equal(new[] { "PageHelpContinue" }, OpenPages());
-        Camera debug = new GameObject("DebugCamera").AddComponent<Camera>();
-        debug.transform.position = new Vector3(0.0f, 20.0f, -20.0f);
-        Camera end = new GameObject("End").AddComponent<Camera>();
-        end.transform.SetParent(debug.transform, false);
-        end.transform.position = new Vector3(0.0f, 4.0f, 0.0f);
-        end.fieldOfView = 30.0f;
-        Run("press J1ButtonA", "wait 100");
-        Assert.Equal(new[] { "PageGame" }, OpenPages());
+        ToLevel();
+        FXObj[] effects = Enumerable.Range(0, 4).Select(i => FXManager.instance.PlayFX(FXID.Splash, Vector3.zero)).ToArray();
+        PageGame.instance.OnArkFinished();
+        Run("wait 60");
+        Assert.All(effects, fx => Assert.True(fx && !fx.gameObject.activeSelf));
+        Assert.NotNull(FXManager.instance.PlayFX(FXID.Splash, Vector3.zero));
+    }
 
-        PageGame.instance.m_debugCameraOn = true;
-        Run("wait 240");
-        Assert.Equal(new Vector3(0.0f, 8.0f, -5.0f).ToString(), Camera.main.transform.position.ToString());
-        Assert.Equal(37.5f, Camera.main.fieldOfView, 1);
+    [Fact]
+    public void DebugMenuButtonFliesTheDebugCameraToItsChildPoseAndBackToThePlayers()
+    {
+        Player player = ToLevel();
+        Run("press LeftShift+LeftControl+F1", "click GAME", "click Debug camera OFF", "wait 240");
+        Assert.Equal(new Vector3(0.0f, 8.0f, -13.5f).ToString(), Camera.main.transform.position.ToString());
+        Assert.Equal(45.0f, Camera.main.fieldOfView, 1);
         Run("wait 300");
-        Assert.Equal(new Vector3(0.0f, 4.0f, 0.0f).ToString(), Camera.main.transform.position.ToString());
-        Assert.Equal(30.0f, Camera.main.fieldOfView, 3);
+        Assert.Equal(new Vector3(0.0f, 4.0f, -8.0f).ToString(), Camera.main.transform.position.ToString());
+        Assert.Equal(40.0f, Camera.main.fieldOfView, 3);
+        Run("click Debug camera ON", "wait 1");
+        Assert.True((Camera.main.transform.position - player.transform.position - new Vector3(0.0f, 12.0f, -12.0f)).magnitude < 0.01f);
     }
 
     [Fact]
