@@ -1,5 +1,6 @@
 // Stand-in of the Unity engine: Time and Input, whose values the host sets.
 using System.Collections.Generic;
+using System.Text.RegularExpressions;
 
 namespace UnityEngine
 {
@@ -55,11 +56,18 @@ namespace UnityEngine
         public static Touch GetTouch(int index) { return s_touches[index]; }
         public static string[] GetJoystickNames() { return (string[])s_joysticks.Clone(); }
 
-        public static float GetAxis(string axisName) { float v; return s_axes.TryGetValue(axisName, out v) ? v : 0f; }
+        public static float GetAxis(string axisName) { float v; return PadConnected(axisName) && s_axes.TryGetValue(axisName, out v) ? v : 0f; }
         public static bool GetButton(string buttonName) { return GetAxis(buttonName) != 0f; }
         public static bool GetKey(KeyCode key) { return s_keys.Contains(key); }
         public static bool GetKeyDown(KeyCode key) { return s_keysDown.Contains(key); }
         public static bool GetMouseButton(int button) { return s_mouse[button]; }
+
+        // Pad n's names read "J<n>…": a pad that isn't connected gives nothing.
+        static bool PadConnected(string name)
+        {
+            Match pad = Regex.Match(name, @"^J(\d+)");
+            return !pad.Success || int.Parse(pad.Groups[1].Value) <= s_joysticks.Length;
+        }
 
         // Host side: values hold until changed; a key is "down" in the first frame that starts with it held.
         public static void SetAxis(string name, float value) { s_axes[name] = value; }

@@ -1,5 +1,6 @@
 // Stand-in of the Unity player: starts the Main scene and runs frames at a fixed step from typed commands.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -14,7 +15,8 @@ public static class Host
     public static void Boot(string dataPath, int joysticks = 2, string fastStart = null)
     {
         PlayerLoop.Reset();
-        Application.persistentDataPath = dataPath;
+        // The player's data folder exists before the first frame.
+        Application.persistentDataPath = Directory.CreateDirectory(dataPath).FullName;
         Input.SetJoystickNames(Enumerable.Range(1, joysticks).Select(i => "Gamepad " + i).ToArray());
         Scenes.Register();
         PlayerLoop.LoadScene(fastStart != null ? new[] { "Main", fastStart } : new[] { "Main" });
@@ -41,6 +43,11 @@ public static class Host
             break;
         case "click":
             GUILayout.Click(argument);
+            PlayerLoop.Step();
+            break;
+        case "slider":
+            string[] slider = argument.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+            GUILayout.SetSlider(int.Parse(slider[0]), float.Parse(slider[1], CultureInfo.InvariantCulture));
             PlayerLoop.Step();
             break;
         case "show":
@@ -91,15 +98,27 @@ public static class Host
     static void Show()
     {
         Console.WriteLine("Pages: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<PageBase>().Where(p => p.IsOpen()).Select(p => p.name)));
+        bool inLevel = PageGame.instance && PageGame.instance.m_levelConfig;
         foreach (Player player in UnityEngine.Object.FindObjectsOfType<Player>())
         {
-            Console.WriteLine("  Player " + (player.m_id + 1) + " at " + player.transform.position);
+            string holds = !inLevel ? "" : ", holds " + (player.m_carryItem ? "wood, " : "")
+                + string.Join(", ", new[] { ItemType.Silver, ItemType.Gold, ItemType.Diamond }.Select(t => Item.GetItemTypeName(t) + " " + player.m_profile.m_inventory[(int)t]));
+            Console.WriteLine("  Player " + (player.m_id + 1) + " at " + player.transform.position + holds);
         }
-        foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.text != string.Empty))
+        if (inLevel)
+        {
+            foreach (Item item in UnityEngine.Object.FindObjectsOfType<Item>().Where(i => !i.IsBeingCarried))
+            {
+                Console.WriteLine("  Item " + Item.GetItemTypeName(item.m_type) + " at " + item.transform.position);
+            }
+            Console.WriteLine("  Ark work: " + MonoBehaviourSingleton<Game>.instance.m_progression.m_arkWork + " of " + PageGame.instance.m_levelConfig.m_arkWorkScore);
+            Console.WriteLine("  Sea level: " + Water.GetWaterLevel().ToString("F2", CultureInfo.InvariantCulture));
+        }
+        foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.enabled && t.text != string.Empty))
         {
             Console.WriteLine("  " + text.name + ": " + text.text.Replace("\n", " | "));
         }
-        foreach (TextMeshProUGUI text in UnityEngine.Object.FindObjectsOfType<TextMeshProUGUI>().Where(t => t.text != string.Empty))
+        foreach (TextMeshProUGUI text in UnityEngine.Object.FindObjectsOfType<TextMeshProUGUI>().Where(t => t.enabled && t.text != string.Empty))
         {
             Console.WriteLine("  " + text.name + ": " + text.text);
         }

@@ -166,6 +166,7 @@ public static class Scenes
         Make<CurvesConfig>("CurvesConfig");
         Make<CameraManager>("CameraManager");
         Make<DebugMenu>("DebugMenu");
+        Make<ScreenShot>("ScreenShot").m_filePath = Application.persistentDataPath;
         UI<Image>("Fade", null).gameObject.AddComponent<Fade>();
         Image fpsBack = UI<Image>("FPSBack", null);
         UI<Text>("FPS", fpsBack.transform).gameObject.AddComponent<FPS>();
@@ -280,9 +281,10 @@ public static class Scenes
         ark.m_model = Make("ArkModel", ark.transform).transform;
 
         Transform players = Make("PlayerSpawners").transform;
-        for (int i = 0; i < 4; i++)
+        // Four on the ground and two on the deck, where the drowned respawn while the sea covers the ground.
+        for (int i = 0; i < 6; i++)
         {
-            Make("PlayerSpawner" + (i + 1), players, new Vector3(-3.0f + i * 2.0f, 0.0f, 0.0f));
+            Make("PlayerSpawner" + (i + 1), players, i < 4 ? new Vector3(-3.0f + i * 2.0f, 0.0f, 0.0f) : new Vector3(i * 8.0f - 36.0f, 2.0f, -13.0f));
         }
 
         // Spawners on the ground and on a raised deck, so the rising sea reaches them in turn.
@@ -295,12 +297,16 @@ public static class Scenes
 
         Box("Ground", new Vector3(0.0f, -0.5f, 0.0f), new Vector3(40.0f, 1.0f, 40.0f));
         Box("Deck", new Vector3(0.0f, 1.0f, -14.0f), new Vector3(24.0f, 2.0f, 4.0f));
-        BoxCollider stairs = Box("Stairs", new Vector3(-12.0f, 1.0f, 6.0f), new Vector3(1.0f, 1.0f, 1.0f), true);
+        // Against the deck's front and facing it: a climber rests on the front and hops onto the deck at its top.
+        BoxCollider stairs = Box("Stairs", new Vector3(0.0f, 1.0f, -12.0f), new Vector3(1.0f, 1.0f, 1.0f), true);
         stairs.tag = "Stairs";
+        stairs.transform.rotation = Quaternion.Euler(0.0f, 180.0f, 0.0f);
         stairs.transform.localScale = new Vector3(1.0f, 2.0f, 1.0f);
 
-        Make<Water>("Water", null, new Vector3(0.0f, -5.0f, 0.0f));
-        Make<WaveGenerator>("WaveGenerator");
+        // Over the raid the sea rises from under the ground's top to cover it 1.5 deep (up to 1.8 on a
+        // wave), past the players' noses (1.05) and the ground's spawners; the deck (y 2) stays dry until the big wave.
+        Make<Water>("Water", null, new Vector3(0.0f, -1.0f, 0.0f));
+        Make<WaveGenerator>("WaveGenerator").m_raidRise = 2.5f;
         MainCamera(new Vector3(0.0f, 12.0f, -12.0f), new Vector3(45.0f, 0.0f, 0.0f));
         // The fly-through's start pose; its first child camera gives the end pose. Only its poses are read.
         Camera debugCamera = MakeCamera("DebugCamera", new Vector3(0.0f, 20.0f, -30.0f), new Vector3(30.0f, 0.0f, 0.0f));

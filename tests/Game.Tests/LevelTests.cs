@@ -51,13 +51,13 @@ public class LevelTests : GameTest
         Assert.InRange(treasure, level.m_minTreasureCount, level.m_maxTreasureCount - 1);
         Assert.Equal(0, Game.GetActivePlayersCount());
 
-        // Jump joins: the player drops from above a spawner onto the ground.
+        // Jump joins: the player drops from above a spawner onto the ground or the deck.
         Run("press J1ButtonA", "wait 120");
         Player player = Game.GetPlayer(0);
         Assert.Equal(new List<int> { 0 }, Game.GetActivePlayersList());
         Vector3 start = player.transform.position;
-        Assert.Contains(start.x, new[] { -3.0f, -1.0f, 1.0f, 3.0f });
-        Assert.Equal(0.0f, start.y, 1);
+        Assert.Contains(start.x, new[] { -4.0f, -3.0f, -1.0f, 1.0f, 3.0f, 4.0f });
+        Assert.Equal(Mathf.Abs(start.x) == 4.0f ? 2.0f : 0.0f, start.y, 1);
 
         // The first seat moves aligned: the stick's right is the screen's diagonal.
         Run("press J1StickLX=1 30");
@@ -145,54 +145,47 @@ public class LevelTests : GameTest
     public void SeaRisesDrownsASubmergedPlayerWhoRespawnsAndRefillsSpawnersItReaches()
     {
         ConfigData saved = new ConfigData();
-        saved.m_raidTime = 0.25f;
+        saved.m_raidTime = 1.0f;
         Application.persistentDataPath = m_data;
         Storage.Save(ref saved, "config.cfg");
         Player player = ToLevel();
-        float startLevel = Water.GetWaterLevel();
 
-        // Off the island's edge into the sea with two gold coins.
+        // On the emptied island's ground with two gold coins: the sea refills the spawners just
+        // under it as it rises, then covers the player's nose before the time is up.
         Game.GetPlayerProfile(0).m_inventory[(int)ItemType.Gold] = 2;
-        int gold = Items(ItemType.Gold).Length;
-        player.transform.position = new Vector3(19.5f, 0.0f, 0.0f);
-        Run("press J1StickLX=1 30");
-        for (int i = 0; i < 300 && player.transform.position.y > Water.GetWaterLevel() - 1.05f; i++)
+        ItemsManager.instance.DespawnItems();
+        player.transform.position = new Vector3(-8.0f, 0.0f, -6.0f);
+        Run("wait 1");
+        List<Item> seen = new List<Item>();
+        while (!player.IsDead() && Game.m_progression.GetLevelTimeStage() < 4)
         {
+            foreach (Item item in Object.FindObjectsOfType<Item>().Except(seen).ToArray())
+            {
+                Assert.InRange(Water.GetWaterLevel() - Mathf.Floor(item.transform.position.y), 0.39f, 1.01f);
+                seen.Add(item);
+            }
             Run("wait 1");
         }
-        Run("wait 57");
-        Assert.False(player.IsDead());
-        Run("wait 3");
         Assert.True(player.IsDead());
+        Assert.NotEmpty(seen);
+        Assert.InRange(Water.GetWaterLevel(), 1.05f, 2.0f);
         Assert.Equal(0, Game.GetPlayerProfile(0).m_inventory[(int)ItemType.Gold]);
-        Assert.Equal(gold + 2, Items(ItemType.Gold).Length);
+        Assert.Equal(2, Items(ItemType.Gold).Except(seen).Count());
 
-        // Five seconds later a new body drops in at a spawner.
+        // Five seconds later a new body drops in at a spawner on the deck, which stays dry until
+        // the time is up.
         Run("wait 295");
         Assert.Same(player, Game.GetPlayer(0));
         Run("wait 10");
         Player respawned = Game.GetPlayer(0);
         Assert.NotSame(player, respawned);
-        Assert.False(respawned.IsDead());
-        Assert.Contains(respawned.transform.position.x, new[] { -3.0f, -1.0f, 1.0f, 3.0f });
-        Assert.True(Water.GetWaterLevel() > startLevel + 1.0f);
-
-        // With the island emptied, the big wave at time up refills the spawners just under it.
-        ItemsManager.instance.DespawnItems();
-        Run("wait 1");
-        List<Item> seen = new List<Item>();
-        for (int i = 0; i < 900 && Water.GetWaterLevel() < 1.0f; i++)
+        Assert.Equal(-13.0f, respawned.transform.position.z);
+        while (Game.m_progression.GetLevelTimeStage() < 4)
         {
+            Assert.True(Water.GetWaterLevel() < 2.0f);
             Run("wait 1");
-            foreach (Item item in Object.FindObjectsOfType<Item>().Except(seen).ToArray())
-            {
-                float depth = Water.GetWaterLevel() - Mathf.Floor(item.transform.position.y);
-                Assert.InRange(depth, 0.39f, 1.01f);
-                seen.Add(item);
-            }
         }
-        Assert.Equal(4, Game.m_progression.GetLevelTimeStage());
-        Assert.NotEmpty(seen);
+        Assert.False(respawned.IsDead());
     }
 
     [Fact]

@@ -36,9 +36,8 @@ public class PartsTests : GameTest
         camera.tag = "MainCamera";
         camera.backgroundColor = new Color(1f, 0.2f, 0f, 0.6f);
 
-        // F12 takes a plain capture named after the resolution and the date.
-        ScreenShot shot = new GameObject("ScreenShot").AddComponent<ScreenShot>();
-        shot.m_filePath = m_data + "/";
+        // F12 takes a plain capture in the data folder, named after the resolution and the date.
+        ScreenShot shot = UnityEngine.Object.FindObjectOfType<ScreenShot>();
         Run("press F12");
         string plain = Assert.Single(Directory.GetFiles(m_data, "*.png"));
         Assert.Matches(@"/shot_1920x1080_\d{6}_\d{6}\.png$", plain.Replace('\\', '/'));
@@ -46,8 +45,7 @@ public class PartsTests : GameTest
         File.Delete(plain);
 
         // A request from the inspector gives one custom capture, rendered from the main camera with
-        // its background's alpha; a separator is added to the path.
-        shot.m_filePath = m_data;
+        // its background's alpha.
         shot.m_fileName = "custom";
         shot.m_appendDate = false;
         shot.m_customCapture = true;
