@@ -101,7 +101,7 @@ public static class Host
         bool inLevel = PageGame.instance && PageGame.instance.m_levelConfig;
         foreach (Player player in UnityEngine.Object.FindObjectsOfType<Player>())
         {
-            string holds = !inLevel ? "" : ", holds " + (player.m_carryItem ? "wood, " : "")
+            string holds = !inLevel ? "" : ", holds " + (player.m_carryItem ? Item.GetItemTypeName(player.m_carryItem.m_type) + ", " : "")
                 + string.Join(", ", new[] { ItemType.Silver, ItemType.Gold, ItemType.Diamond }.Select(t => Item.GetItemTypeName(t) + " " + player.m_profile.m_inventory[(int)t]));
             Console.WriteLine("  Player " + (player.m_id + 1) + " at " + player.transform.position + holds);
         }
