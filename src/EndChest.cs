@@ -75,7 +75,7 @@ public class EndChest : MonoBehaviour
             m_lidTime = Mathf.Min(duration, m_lidTime + Time.deltaTime);
             float r = m_lidTime / duration;
             r = MonoBehaviourSingleton<CurvesConfig>.instance.m_chestLidMove.Evaluate(r);
-            if (!m_isOpen)
+            if (m_isOpen)
             {
                 // Closing plays the same curve backwards, from 90 degrees down to 0.
                 r = 1 - r;

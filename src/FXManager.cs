@@ -89,6 +89,9 @@ public class FXManager : MonoBehaviourSingleton<FXManager>
     {
         // Spawns 0.3 units below the point, facing up; PlayFX can return null here.
         FXObj fx = PlayFX(FXID.Focus, pos - Vector3.up * 0.3f, Vector3.up);
-        fx.SetStartColor(color);
+        if (fx)
+        {
+            fx.SetStartColor(color);
+        }
     }
 }

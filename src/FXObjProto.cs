@@ -34,12 +34,13 @@ public class FXObjProto
         {
             FXObj fx = RetreiveFX();
             fx.DestroyNow();
+            m_poolSize--;
         }
     }
 
     private void CacheFX(int count)
     {
-        // m_poolSize counts every object ever created, including ones currently out of the pool.
+        // m_poolSize counts every object created and not destroyed, including ones out of the pool.
         while (0 < count--)
         {
             m_poolSize++;

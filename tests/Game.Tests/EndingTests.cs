@@ -29,6 +29,12 @@ public class EndingTests : GameTest
         return Enumerable.Range(1, 4).Select(i => spawners.Find("Chest" + i).GetComponent<EndChest>().m_treasureValue).ToArray();
     }
 
+    static int[] LidAngles()
+    {
+        Transform spawners = Game.m_sceneAccess.Find("PlayerSpawners").transform;
+        return Enumerable.Range(1, 4).Select(i => Mathf.RoundToInt(spawners.Find("Chest" + i + "/Model/Lid").localRotation.eulerAngles.x)).ToArray();
+    }
+
     static int[] Totals()
     {
         return Game.m_playerProfiles.Select(p => p.m_totalScore).ToArray();
@@ -63,7 +69,11 @@ public class EndingTests : GameTest
         Assert.Equal(new[] { "PageEnding" }, OpenPages());
         Assert.Equal("PlayerSpawner2", Game.GetPlayer(1).transform.parent.name);
 
-        Run("wait 400");
+        // The two players' lids swing up to 90 degrees while the treasures drop in, and back down once flushed.
+        Run("wait 60");
+        Assert.Equal(new[] { 90, 90, 0, 0 }, LidAngles());
+        Run("wait 340");
+        Assert.Equal(new[] { 0, 0, 0, 0 }, LidAngles());
         Assert.Equal(new[] { 2, 13, 0, 0 }, ChestValues());
         Assert.Equal(new[] { "BEGGAR 2", "WINNER 13", "-", "-" }, Badges());
         Assert.Equal(new[] { 2, 13, 0, 0 }, Totals());

@@ -108,6 +108,17 @@ public class SystemsTests : GameTest
         Assert.Contains(again, effects);
         Assert.True(again.IsPlaying());
         Assert.Equal(Vector3.one, again.transform.position);
+
+        // A reset destroys the three idle ones, so three new ones can be made up to the cap.
+        manager.Reset();
+        Assert.Equal(3, Enumerable.Range(0, 3).Count(i => manager.PlayFX(FXID.Splash, Vector3.zero)));
+        Assert.Null(manager.PlayFX(FXID.Splash, Vector3.zero));
+
+        // A focus effect past the cap is skipped.
+        for (int i = 0; i < 5; i++)
+        {
+            manager.PlayFocus(Vector3.zero, Color.yellow);
+        }
     }
 
     [Fact]
