@@ -232,9 +232,9 @@ public class GFCharacterBase : MonoBehaviour
         float max = 1f;
         if (Physics.Raycast(transform.position + Vector3.up * start, Vector3.down, out hitInfo, max))
         {
-            // The ray starts 0.1 m up, e.g. a hit 0.6 m below the feet gives 0.5. A miss counts as
-            // the 1 m maximum.
-            m_groundDist = transform.position.y - hitInfo.point.y - start;
+            // Measured from the feet, not from the ray's start 0.1 m up, e.g. a hit 0.6 m below the
+            // feet gives 0.6. A miss counts as the 1 m maximum.
+            m_groundDist = transform.position.y - hitInfo.point.y;
         }
         else
         {

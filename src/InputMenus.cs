@@ -186,6 +186,11 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
     private bool HandleKeyboard()
     {
         bool result = false;
+        // Keys are skipped entirely when a pad owns a single-owner session.
+        if (m_singleOwner && m_ownerDevice != -1 && m_ownerDevice != 4)
+        {
+            return result;
+        }
         if (Input.GetKey(KeyCode.LeftArrow))
         {
             int index = 4;

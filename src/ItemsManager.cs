@@ -178,9 +178,9 @@ public class ItemsManager : MonoBehaviourSingleton<ItemsManager>
 	public void OnAddItemAtPos(Vector3 pos)
 	{
 		ItemSpawner foundSpawner = null;
-		// Only free spawners are searched, so a second item near a busy spawner does not raise its
-		// count.
-		foreach (ItemSpawner spawner in m_spawnersFree)
+		// Busy spawners are searched too, so a second item near one raises its count and picking
+		// either item up leaves it busy.
+		foreach (ItemSpawner spawner in m_spawners)
 		{
 			if (spawner.IsNearPos(pos))
 			{

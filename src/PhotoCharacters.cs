@@ -134,6 +134,7 @@ public class PhotoCharacters : MonoBehaviour {
 		}
 
 		byte[] bytes = captureTexture.EncodeToPNG();
+		Destroy(captureTexture);
 
 		System.IO.File.WriteAllBytes(fileName, bytes);
 	}

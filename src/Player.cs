@@ -140,10 +140,10 @@ public class Player : MonoBehaviour
             SetTransform(spawnPoint, ofs);
 
         m_nonInteractiveTimer = inAir ? 1.0f : 0.0f;
-        // Clearing the previous input keeps the cross move style from reusing a direction held
-        // before the spawn.
-        m_oldMoveH = 0.0f;
-        m_oldMoveV = 0.0f;
+        // Clearing the input, which the next frame keeps as its previous input, keeps the cross
+        // move style from reusing a direction held before the spawn.
+        m_moveH = 0.0f;
+        m_moveV = 0.0f;
         ForceIdle();
 	}
 

@@ -48,9 +48,8 @@ public class ScreenShot : MonoBehaviour {
 		}
 		if (m_appendDate)
 		{
-			// Uses a 12-hour clock with no AM/PM, so morning and evening shots at the same clock
-			// time get identical names.
-			fileName += "_" + System.DateTime.Now.ToString("yyMMdd_hhmmss");
+			// Uses a 24-hour clock, so morning and evening shots get different names.
+			fileName += "_" + System.DateTime.Now.ToString("yyMMdd_HHmmss");
 		}
 		fileName += ".png";
 
@@ -90,6 +89,7 @@ public class ScreenShot : MonoBehaviour {
 		Destroy(renderTexture);
 		
 		byte[] bytes = captureTexture.EncodeToPNG();
+		Destroy(captureTexture);
 		
 		System.IO.File.WriteAllBytes(fileName, bytes);
 	}
