@@ -14,13 +14,13 @@ public class Ark : MonoBehaviour
 
     public void OnAddWork()
     {
-        MonoBehaviourSingleton<Game>.instance.m_progression.m_arkWork++;
+        Game.instance.m_progression.m_arkWork++;
         ShowProgress();
     }
 
     private void ShowProgress()
     {
-        float progress = (float)MonoBehaviourSingleton<Game>.instance.m_progression.m_arkWork / PageGame.instance.m_levelConfig.m_arkWorkScore;
+        float progress = (float)Game.instance.m_progression.m_arkWork / PageGame.instance.m_levelConfig.m_arkWorkScore;
         m_model.localScale = new Vector3(1.0f, progress, 1.0f);
     }
 }

@@ -26,9 +26,9 @@ public class CameraBehavior : MonoBehaviour
 		m_targets.Clear();
 		for (int i = 0; i < Game.PlayersCount; i++)
 		{
-			if (MonoBehaviourSingleton<Game>.instance.IsPlayerActive(i) && MonoBehaviourSingleton<Game>.instance.GetPlayer(i))
+			if (Game.instance.IsPlayerActive(i) && Game.instance.GetPlayer(i))
 			{
-				m_targets.Add(MonoBehaviourSingleton<Game>.instance.GetPlayer(i).transform);
+				m_targets.Add(Game.instance.GetPlayer(i).transform);
 			}
 		}
 	}
@@ -37,7 +37,7 @@ public class CameraBehavior : MonoBehaviour
 	{
 		if (m_targets.Count == 0)
 		{
-			MonoBehaviourSingleton<CameraManager>.instance.SetPose(m_startPose);
+			CameraManager.instance.SetPose(m_startPose);
 			return;
 		}
 
@@ -47,6 +47,6 @@ public class CameraBehavior : MonoBehaviour
 			centre += target.position;
 		}
 		centre /= m_targets.Count;
-		MonoBehaviourSingleton<CameraManager>.instance.SetPose(new CameraPose(centre + m_offset, m_startPose.m_rotation, m_startPose.m_fov));
+		CameraManager.instance.SetPose(new CameraPose(centre + m_offset, m_startPose.m_rotation, m_startPose.m_fov));
 	}
 }

@@ -69,12 +69,12 @@ public class EndChest : MonoBehaviour
     {
         if (m_lidMove)
         {
-            float duration = MonoBehaviourSingleton<CurvesConfig>.instance.m_chestLidMoveDuration;
+            float duration = CurvesConfig.instance.m_chestLidMoveDuration;
             // Clamped so the last frame lands exactly on duration; the equality test below depends
             // on it.
             m_lidTime = Mathf.Min(duration, m_lidTime + Time.deltaTime);
             float r = m_lidTime / duration;
-            r = MonoBehaviourSingleton<CurvesConfig>.instance.m_chestLidMove.Evaluate(r);
+            r = CurvesConfig.instance.m_chestLidMove.Evaluate(r);
             if (m_isOpen)
             {
                 // Closing plays the same curve backwards, from 90 degrees down to 0.
@@ -99,7 +99,7 @@ public class EndChest : MonoBehaviour
     {
         // Collect treasures
         m_treasures = new List<int>();
-        PlayerProfile profile = MonoBehaviourSingleton<Game>.instance.GetPlayerProfile(idx);
+        PlayerProfile profile = Game.instance.GetPlayerProfile(idx);
         for (int i = 1; i < 5; i++)
         {
             for (int n = 0; n < profile.m_inventory[i]; n++)
@@ -143,7 +143,7 @@ public class EndChest : MonoBehaviour
         float oy = Mathf.Max(1.6f, hy + 0.25f + 0.20f);
         float oz = UnityEngine.Random.Range(-0.0f, 0.0f);
         Vector3 spawnPos = transform.position + transform.right * ox + transform.up * oy + transform.forward * oz;
-        Item item1 = MonoBehaviourSingleton<ItemsManager>.instance.SpawnItemAtPos(itemType, spawnPos, null);
+        Item item1 = ItemsManager.instance.SpawnItemAtPos(itemType, spawnPos, null);
         item1.m_inMenu = true;
         item1.transform.localScale = new Vector3(0.25f, 0.25f, 0.25f);
         item1.transform.up = transform.up;
@@ -190,7 +190,7 @@ public class EndChest : MonoBehaviour
             if (y < transform.position.y)
             {
                 m_items.RemoveAt(i);
-                MonoBehaviourSingleton<ItemsManager>.instance.ConsumeItem(item);
+                ItemsManager.instance.ConsumeItem(item);
                 i--;
             }
         }
@@ -200,7 +200,7 @@ public class EndChest : MonoBehaviour
         {
             foreach (Item item in m_items)
             {
-                MonoBehaviourSingleton<ItemsManager>.instance.ConsumeItem(item);
+                ItemsManager.instance.ConsumeItem(item);
             }
             m_items.Clear();
         }

@@ -32,7 +32,7 @@ public class FPS : MonoBehaviourSingleton<FPS>
             Debug.LogError("Attach FPS script to an UI Text object");
         }
 
-        Show(MonoBehaviourSingleton<Config>.instance.m_data.m_showFps);
+        Show(Config.instance.m_data.m_showFps);
     }
 
     private void Update()
@@ -45,8 +45,8 @@ public class FPS : MonoBehaviourSingleton<FPS>
 
     public static void Show(bool visible)
     {
-        MonoBehaviourSingleton<FPS>.instance.m_text.enabled = visible;
-        MonoBehaviourSingleton<FPS>.instance.transform.parent.GetComponent<Image>().enabled = visible;
+        FPS.instance.m_text.enabled = visible;
+        FPS.instance.transform.parent.GetComponent<Image>().enabled = visible;
     }
 
     private IEnumerator ProcessFPS()

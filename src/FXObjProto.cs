@@ -51,7 +51,7 @@ public class FXObjProto
             FXObj component = gameObject.GetComponent<FXObj>();
             component.m_protoFX = this;
             component.OnCreate();
-            component.transform.parent = MonoBehaviourSingleton<FXManager>.instance.transform;
+            component.transform.parent = FXManager.instance.transform;
             m_pool.Add(component);
         }
     }
@@ -82,7 +82,7 @@ public class FXObjProto
         if ((bool)fx)
         {
             // Unlike the other overload, this keeps the object's current position and rotation.
-            fx.transform.parent = MonoBehaviourSingleton<FXManager>.instance.m_fxParent;
+            fx.transform.parent = FXManager.instance.m_fxParent;
             if (activate)
             {
                 fx.Activate();
@@ -115,7 +115,7 @@ public class FXObjProto
     public void DestroyFX(FXObj fx)
     {
         fx.gameObject.SetActive(false);
-        fx.transform.parent = MonoBehaviourSingleton<FXManager>.instance.transform;
+        fx.transform.parent = FXManager.instance.transform;
         m_pool.Add(fx);
     }
 }

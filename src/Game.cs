@@ -49,7 +49,7 @@ public class Game : MonoBehaviourSingleton<Game>
         DisableWorkScenes();
 
         // Init analytics
-        MonoBehaviourSingleton<GameAnalytics>.instance.OnInit();
+        GameAnalytics.instance.OnInit();
 
         // Create profiles
         for (int i = 0; i < m_playerProfiles.Length; i++)
@@ -59,7 +59,7 @@ public class Game : MonoBehaviourSingleton<Game>
         }
 
         // Black fade
-        MonoBehaviourSingleton<Fade>.instance.SetFade(1);
+        Fade.instance.SetFade(1);
     }
 
     /// <summary>
@@ -96,7 +96,7 @@ public class Game : MonoBehaviourSingleton<Game>
     /// </summary>
     public void OnDone()
     {
-        MonoBehaviourSingleton<GameAnalytics>.instance.OnDone();
+        GameAnalytics.instance.OnDone();
     }
 
 
@@ -137,7 +137,7 @@ public class Game : MonoBehaviourSingleton<Game>
 
     public void StartIntro()
     {
-        MonoBehaviourSingleton<UIManager>.instance.ChangePage("PageLogo", true, true);
+        UIManager.instance.ChangePage("PageLogo", true, true);
     }
 
     // Start Main => Menu
@@ -145,13 +145,13 @@ public class Game : MonoBehaviourSingleton<Game>
     {
         // Shows the loading page, which loads the "Menu" scene and then opens PageMain.
         PageLoading.Setup("PageMain", "Menu");
-        MonoBehaviourSingleton<UIManager>.instance.ChangePage("PageLoading", true, false);
+        UIManager.instance.ChangePage("PageLoading", true, false);
     }
 
     public void StartLevelFast()
     {
         // Game session
-        MonoBehaviourSingleton<Game>.instance.OnStartGameSession();
+        Game.instance.OnStartGameSession();
 
         // Controls with (4 players) and (2 players in 2 teams)
         PageControls.ApplyCustomPlayerConfig(0, 0, 3, 0, 1);
@@ -190,13 +190,13 @@ public class Game : MonoBehaviourSingleton<Game>
 
             // Ending
             PageLoading.Setup("PageEnding", string.Empty);
-            MonoBehaviourSingleton<UIManager>.instance.ChangePage("PageLoading", false, false);
+            UIManager.instance.ChangePage("PageLoading", false, false);
         }
         else
         {
             // Game
             PageLoading.Setup("PageGame", string.Empty);
-            MonoBehaviourSingleton<UIManager>.instance.ChangePage("PageLoading", false, false);
+            UIManager.instance.ChangePage("PageLoading", false, false);
         }
 
         // Load scene of level
@@ -204,8 +204,8 @@ public class Game : MonoBehaviourSingleton<Game>
         if (m_sceneName != string.Empty)
         {
             // Ending is run as the first level (index 0); other scenes take their index from SceneAccess.
-            MonoBehaviourSingleton<Game>.instance.m_progression.m_level = isEnding ? 0 : m_sceneAccess.GetSceneIndexFromName(m_sceneName);
-            Debug.Log("Fast started scene " + m_sceneName + " (lev=" + MonoBehaviourSingleton<Game>.instance.m_progression.m_level + ")");
+            Game.instance.m_progression.m_level = isEnding ? 0 : m_sceneAccess.GetSceneIndexFromName(m_sceneName);
+            Debug.Log("Fast started scene " + m_sceneName + " (lev=" + Game.instance.m_progression.m_level + ")");
             // OnInit switched the scene's roots off (DisableWorkScenes); they come back on for its page.
             foreach (GameObject root in SceneManager.GetSceneByName(m_sceneName).GetRootGameObjects())
             {
@@ -228,7 +228,7 @@ public class Game : MonoBehaviourSingleton<Game>
         Debug.Log("OnStartGameSession");
 
         // Notify analytics first, they need player data that are reset as following
-        MonoBehaviourSingleton<GameAnalytics>.instance.OnStartGameSession();
+        GameAnalytics.instance.OnStartGameSession();
 
         m_progression.OnStartGameSession();
         foreach (PlayerProfile profile in m_playerProfiles)
@@ -245,7 +245,7 @@ public class Game : MonoBehaviourSingleton<Game>
         string nextScene = m_progression.GetLevelName();
 
         PageLoading.Setup(nextPage, nextScene);
-        MonoBehaviourSingleton<UIManager>.instance.ChangePage("PageLoading", true, false);
+        UIManager.instance.ChangePage("PageLoading", true, false);
     }
 
     public void OnStartLevelSession()
@@ -255,7 +255,7 @@ public class Game : MonoBehaviourSingleton<Game>
         Debug.Log("Raid #" + (m_progression.m_raid + 1) + " on island #" + (m_progression.m_level + 1));
 
         // Notify analytics first, they need raid data that are reset as following
-        MonoBehaviourSingleton<GameAnalytics>.instance.OnStartLevelSession();
+        GameAnalytics.instance.OnStartLevelSession();
 
         m_progression.OnStartLevelSession();
         foreach (PlayerProfile profile in m_playerProfiles)
@@ -263,7 +263,7 @@ public class Game : MonoBehaviourSingleton<Game>
             profile.OnStartLevelSession();
         }
         Water.OnStartLevelSession();
-        MonoBehaviourSingleton<ItemsManager>.instance.OnStartLevelSession();
+        ItemsManager.instance.OnStartLevelSession();
 
         // init scene lighting
         InitSceneFX();
@@ -277,7 +277,7 @@ public class Game : MonoBehaviourSingleton<Game>
         m_progression.m_levelSuccessful = success;
 
         PageLoading.Setup("PageEnding", "Ending");
-        MonoBehaviourSingleton<UIManager>.instance.ChangePage("PageLoading", true, false);
+        UIManager.instance.ChangePage("PageLoading", true, false);
     }
 
     /// <summary>
@@ -287,14 +287,14 @@ public class Game : MonoBehaviourSingleton<Game>
     {
         Debug.Log("OnEndLevelSession");
 
-        MonoBehaviourSingleton<ItemsManager>.instance.OnEndLevelSession();
+        ItemsManager.instance.OnEndLevelSession();
         Water.OnEndLevelSession();
         DoneSceneFX();
 
         m_progression.OnEndLevelSession();
 
         // Notify analytics at the end in order to have everything reset
-        MonoBehaviourSingleton<GameAnalytics>.instance.OnEndLevelSession();
+        GameAnalytics.instance.OnEndLevelSession();
     }
 
     public void OnEndGameSession()
@@ -307,16 +307,16 @@ public class Game : MonoBehaviourSingleton<Game>
         }
         m_progression.OnEndGameSession();
 
-        MonoBehaviourSingleton<GameAnalytics>.instance.OnEndGameSession();
+        GameAnalytics.instance.OnEndGameSession();
     }
 
     public void QuitGameSession()
     {
         // Analytics reads this to report "quit" and to leave the level out of m_levelsCount.
         m_progression.m_hasQuit = true;
-        MonoBehaviourSingleton<UIManager>.instance.ClosePage();
+        UIManager.instance.ClosePage();
         PageLoading.Setup("PageMain", "Menu");
-        MonoBehaviourSingleton<UIManager>.instance.ChangePage("PageLoading", true, false);
+        UIManager.instance.ChangePage("PageLoading", true, false);
     }
 
     public void ContinueGameSession()
@@ -361,8 +361,8 @@ public class Game : MonoBehaviourSingleton<Game>
         }
         m_gameCamera = null;
         // Release the camera manager, so the next scene is seen from its own camera until a pose is set again.
-        MonoBehaviourSingleton<CameraManager>.instance.m_active = false;
-        MonoBehaviourSingleton<CameraManager>.instance.m_isBlending = false;
+        CameraManager.instance.m_active = false;
+        CameraManager.instance.m_isBlending = false;
 
         // Force screen to pitch black using loading camera
         go = m_sceneAccess.Find("LoadingCamera");
@@ -414,7 +414,7 @@ public class Game : MonoBehaviourSingleton<Game>
         // Print loading time in console
         float loadingTime = Time.time - time;
         // Rounded to whole seconds; it covers both the unload and the load.
-        MonoBehaviourSingleton<GameAnalytics>.instance.m_loadTime = Mathf.RoundToInt(loadingTime);
+        GameAnalytics.instance.m_loadTime = Mathf.RoundToInt(loadingTime);
         Debug.Log("scene loaded in " + loadingTime.ToString("0.##") + " sec.");
 
         m_isSceneLoading = false;
@@ -429,7 +429,7 @@ public class Game : MonoBehaviourSingleton<Game>
     {
         if (m_nextPage != string.Empty)
         {
-            MonoBehaviourSingleton<UIManager>.instance.ChangePage(m_nextPage, true, true);
+            UIManager.instance.ChangePage(m_nextPage, true, true);
         }
     }
 
@@ -439,20 +439,20 @@ public class Game : MonoBehaviourSingleton<Game>
         GameObject go = new GameObject();
         // Parent for particle FX during a level session; DoneSceneFX drops the reference.
         go.name = "FX";
-        MonoBehaviourSingleton<FXManager>.instance.m_fxParent = go.transform;
+        FXManager.instance.m_fxParent = go.transform;
     }
 
     void DoneSceneFX()
     {
         // Reset parents: effects still playing go back to their pools before the scene takes them.
-        foreach (FXObj fx in MonoBehaviourSingleton<FXManager>.instance.m_fxParent.GetComponentsInChildren<FXObj>(true))
+        foreach (FXObj fx in FXManager.instance.m_fxParent.GetComponentsInChildren<FXObj>(true))
         {
             fx.DestroyFX();
         }
-        MonoBehaviourSingleton<FXManager>.instance.m_fxParent = null;
+        FXManager.instance.m_fxParent = null;
 
         // Voices
-        MonoBehaviourSingleton<AudioManager>.instance.StopAllVoices();
+        AudioManager.instance.StopAllVoices();
     }
     
     public void OnWaterReachedTarget(bool goingUp)
@@ -591,7 +591,7 @@ public class Game : MonoBehaviourSingleton<Game>
         foreach (PlayerProfile profile in m_playerProfiles)
         {
             // Channels are indexed by profile id, and unassigned channels are skipped.
-            PlayerInputChannel channel = MonoBehaviourSingleton<InputPlayers>.instance.m_channels[profile.m_id];
+            PlayerInputChannel channel = InputPlayers.instance.m_channels[profile.m_id];
             if (channel.IsAssigned())
             {
                 channel.UpdateActionsStates();
@@ -627,9 +627,9 @@ public class Game : MonoBehaviourSingleton<Game>
     {
         if (DebugMenu.Group("GAME"))
         {
-            if (DebugMenu.Button("Water meter  " + (MonoBehaviourSingleton<WaterMeter>.instance.IsActive() ? "ON" : "OFF")))
+            if (DebugMenu.Button("Water meter  " + (WaterMeter.instance.IsActive() ? "ON" : "OFF")))
             {
-                MonoBehaviourSingleton<WaterMeter>.instance.SetActive(!MonoBehaviourSingleton<WaterMeter>.instance.IsActive());
+                WaterMeter.instance.SetActive(!WaterMeter.instance.IsActive());
             }
 
             if (Config.DevMode)

@@ -20,7 +20,7 @@ public class GameAnalytics : MonoBehaviourSingleton<GameAnalytics>
     {
         m_appSessionTime = Time.time;
         // One counter per entry in m_avatars, including the default avatar at index 0.
-        m_avatarsUses = new int[MonoBehaviourSingleton<Game>.instance.m_avatars.Length];
+        m_avatarsUses = new int[Game.instance.m_avatars.Length];
     }
 
     public void OnDone()
@@ -31,7 +31,7 @@ public class GameAnalytics : MonoBehaviourSingleton<GameAnalytics>
             "AppSession",
             new Dictionary<string, object>
             {
-                { "version", Application.version + " " + MonoBehaviourSingleton<Config>.instance.BuildName },
+                { "version", Application.version + " " + Config.instance.BuildName },
                 { "quality", QualitySettings.GetQualityLevel() },
                 { "levels", m_levelsCount },
                 { "duration", duration }
@@ -92,7 +92,7 @@ public class GameAnalytics : MonoBehaviourSingleton<GameAnalytics>
 
     public void OnEndLevelSession()
     {
-        Progression progress = MonoBehaviourSingleton<Game>.instance.m_progression;
+        Progression progress = Game.instance.m_progression;
 
         // Set end game mode
         float duration = (Time.time - m_levelSessionTime) / 60.0f;
@@ -115,7 +115,7 @@ public class GameAnalytics : MonoBehaviourSingleton<GameAnalytics>
         for (int i = 0; i < Game.PlayersCount; i++)
         {
             // Accumulate
-            PlayerProfile player = MonoBehaviourSingleton<Game>.instance.GetPlayerProfile(i);
+            PlayerProfile player = Game.instance.GetPlayerProfile(i);
             if (player.m_active)
             {
                 int s = player.GetTreasureScore();
@@ -133,7 +133,7 @@ public class GameAnalytics : MonoBehaviourSingleton<GameAnalytics>
 
         // Count players
         float scoresStDev = 0;
-        int c = MonoBehaviourSingleton<Game>.instance.GetActivePlayersCount();
+        int c = Game.instance.GetActivePlayersCount();
         // Needs two or more players and a positive score; otherwise avg or c - 1 would be zero.
         if (c > 1 && score > 0)
         {

@@ -115,7 +115,7 @@ public class InputTouch : MonoBehaviourSingleton<InputTouch>
             }
             else if (current.m_justTouched && !current.m_uiTouch)
             {
-                MonoBehaviourSingleton<App>.instance.OnBeginTouch(current);
+                App.instance.OnBeginTouch(current);
             }
         }
     }

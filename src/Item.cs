@@ -67,7 +67,7 @@ public class Item : MonoBehaviour
 	{
 		if (!m_inMenu)
 		{
-			MonoBehaviourSingleton<ItemsManager>.instance.OnRemoveItemFromPos(transform.position);
+			ItemsManager.instance.OnRemoveItemFromPos(transform.position);
 		}
 		Destroy(gameObject);
 	}
@@ -83,22 +83,22 @@ public class Item : MonoBehaviour
 		{
 			// Releases the spawner while the item is still at its world position, before
 			// reparenting moves it.
-			MonoBehaviourSingleton<ItemsManager>.instance.OnRemoveItemFromPos(transform.position);
+			ItemsManager.instance.OnRemoveItemFromPos(transform.position);
 			transform.parent = Utils.FindChild(player.transform, "Spine");
 			transform.localPosition = new Vector3(0, 0, -0.3f);
 			transform.localRotation = Quaternion.identity;
 			GetComponent<Collider>().enabled = false;
-			MonoBehaviourSingleton<AudioManager>.instance.PlaySound(SoundID.Pick);
+			AudioManager.instance.PlaySound(SoundID.Pick);
 
 			m_workPickupTimer = 0f;
 			return true;
 		}
 
-		MonoBehaviourSingleton<ItemsManager>.instance.OnRemoveItemFromPos(transform.position);
-		MonoBehaviourSingleton<ItemsManager>.instance.ConsumeItem(this);
-		MonoBehaviourSingleton<AudioManager>.instance.PlaySound(SoundID.Coin);
+		ItemsManager.instance.OnRemoveItemFromPos(transform.position);
+		ItemsManager.instance.ConsumeItem(this);
+		AudioManager.instance.PlaySound(SoundID.Coin);
 
-		var profile = MonoBehaviourSingleton<Game>.instance.GetPlayerProfile(player.m_id);
+		var profile = Game.instance.GetPlayerProfile(player.m_id);
 		profile.m_inventory[(int)m_type]++;
 
 		return false;
@@ -107,11 +107,11 @@ public class Item : MonoBehaviour
 	public void OnDrop(Player player)
 	{
 		m_currentUser = null;
-		transform.parent = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("Items").transform;
+		transform.parent = Game.instance.m_sceneAccess.Find("Items").transform;
 		transform.position = player.transform.position;
 		transform.rotation = Quaternion.identity;
 		GetComponent<Collider>().enabled = true;
-		MonoBehaviourSingleton<AudioManager>.instance.PlaySound(SoundID.Drop);
+		AudioManager.instance.PlaySound(SoundID.Drop);
 	}
 
 	public bool WorkPickup()
@@ -193,7 +193,7 @@ public class Item : MonoBehaviour
 		if (m_physTimer > 0.1f)
 		{
 			EnablePhysics(false);
-			MonoBehaviourSingleton<ItemsManager>.instance.OnAddItemAtPos(transform.position);
+			ItemsManager.instance.OnAddItemAtPos(transform.position);
 			return;
 		}
 		
@@ -227,9 +227,9 @@ public class Item : MonoBehaviour
 	{
 		if (m_type == ItemType.Diamond)
 		{
-			MonoBehaviourSingleton<ItemsManager>.instance.m_diamondsCount--;
+			ItemsManager.instance.m_diamondsCount--;
 		}
-		MonoBehaviourSingleton<ItemsManager>.instance.ConsumeItem(this);
+		ItemsManager.instance.ConsumeItem(this);
 	}
 
 	/// <summary>

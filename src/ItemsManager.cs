@@ -47,7 +47,7 @@ public class ItemsManager : MonoBehaviourSingleton<ItemsManager>
 		m_spawnersBusy = new List<ItemSpawner>();
 		m_spawnersWork = new List<ItemSpawner>();
 
-		Transform t = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.FindActive("ItemSpawners").transform;
+		Transform t = Game.instance.m_sceneAccess.FindActive("ItemSpawners").transform;
 		for (int i = 0; i < t.childCount; i++)
 		{
 			ItemSpawner spawner = t.GetChild(i).GetComponent<ItemSpawner>();
@@ -232,7 +232,7 @@ public class ItemsManager : MonoBehaviourSingleton<ItemsManager>
 
 	public void SpawnLostTreasures(Vector3 pos, int count, ItemType type)
 	{
-		GameObject parent = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("Items");
+		GameObject parent = Game.instance.m_sceneAccess.Find("Items");
 
 		Vector3 startPos = pos;
 		// Start height snaps to a whole unit, then sits 0.9 above it.
@@ -271,7 +271,7 @@ public class ItemsManager : MonoBehaviourSingleton<ItemsManager>
 
 	private void GatherDebugPlacedItems()
 	{
-		GameObject parent = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("ItemsDebug");
+		GameObject parent = Game.instance.m_sceneAccess.Find("ItemsDebug");
 		if (parent)
 		{
 			Transform t = parent.transform;
@@ -368,10 +368,10 @@ public class ItemsManager : MonoBehaviourSingleton<ItemsManager>
 
 	private bool RespawnItemAtSpawner(ItemSpawner spawner)
 	{
-		int arkWork = MonoBehaviourSingleton<Game>.instance.m_progression.GetRemainingArkWork();
+		int arkWork = Game.instance.m_progression.GetRemainingArkWork();
 		int wood = GetAvailableWoodCount();
 		int treasure = GetAvailableTreasureCount();
-		GameObject parent = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("Items");
+		GameObject parent = Game.instance.m_sceneAccess.Find("Items");
 
 		// Wood on the map minus remaining ark work. At stage 1 a surplus of 1 gives a 1 in 10
 		// roll, a surplus of 0 gives 1 in 8, and a deficit gives 1 in 6. If spawn is 1 or less the
@@ -379,7 +379,7 @@ public class ItemsManager : MonoBehaviourSingleton<ItemsManager>
 		int woodNeeded = wood - arkWork;
 		if (woodNeeded < 2)
 		{
-			int spawn = 4 - MonoBehaviourSingleton<Game>.instance.m_progression.GetLevelTimeStage();
+			int spawn = 4 - Game.instance.m_progression.GetLevelTimeStage();
 			if (woodNeeded < 0)
 			{
 				spawn += 3;

@@ -59,7 +59,7 @@ public class PageBase : MonoBehaviour
 
 	public void ClosePage()
 	{
-		MonoBehaviourSingleton<UIManager>.instance.ClosePage();
+		UIManager.instance.ClosePage();
 	}
 
 	public void EnableNavigatorAction(int index, bool enabled)
@@ -84,15 +84,15 @@ public class PageBase : MonoBehaviour
 
 		foreach (NavigatorAction action in m_navigatorActions)
 		{
-			if (action.m_enabled && MonoBehaviourSingleton<InputMenus>.instance.GetAction(action.m_menuAction))
+			if (action.m_enabled && InputMenus.instance.GetAction(action.m_menuAction))
 			{
 				switch (action.m_command)
 				{
 				case NavigatorCommand.ChangePage:
-					MonoBehaviourSingleton<UIManager>.instance.ChangePage(action.m_param, true, true);
+					UIManager.instance.ChangePage(action.m_param, true, true);
 					break;
 				case NavigatorCommand.OpenPage:
-					MonoBehaviourSingleton<UIManager>.instance.OpenPage(action.m_param);
+					UIManager.instance.OpenPage(action.m_param);
 					break;
 				case NavigatorCommand.ClosePage:
 					ClosePage();
@@ -112,8 +112,8 @@ public class PageBase : MonoBehaviour
 	/// </summary>
 	public void SetCamera(string cameraName, float duration, GFCurve curve)
 	{
-		Camera camera = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find(cameraName).GetComponent<Camera>();
-		MonoBehaviourSingleton<CameraManager>.instance.Blend(duration, curve);
-		MonoBehaviourSingleton<CameraManager>.instance.SetPose(CameraPose.FromCamera(camera));
+		Camera camera = Game.instance.m_sceneAccess.Find(cameraName).GetComponent<Camera>();
+		CameraManager.instance.Blend(duration, curve);
+		CameraManager.instance.SetPose(CameraPose.FromCamera(camera));
 	}
 }

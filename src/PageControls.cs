@@ -42,7 +42,7 @@ public class PageControls : PageBase
         base.OnOpen();
 
         // update all channels connections
-        MonoBehaviourSingleton<InputPlayers>.instance.CheckAllChannelsConnections(true);
+        InputPlayers.instance.CheckAllChannelsConnections(true);
 
         // set all panels
         for (var i = 0; i < 4; i++)
@@ -55,7 +55,7 @@ public class PageControls : PageBase
         }
 
         // check if came from main page (or profile edition)
-        m_cameFromMainPage = MonoBehaviourSingleton<UIManager>.instance.m_lastPage == "PageMain";
+        m_cameFromMainPage = UIManager.instance.m_lastPage == "PageMain";
     }
     
     //--------------------------------------------------
@@ -81,9 +81,9 @@ public class PageControls : PageBase
         // Opened from the main page it goes back there; opened from elsewhere it closes and
         // returns to the page underneath.
         if (m_cameFromMainPage)
-            MonoBehaviourSingleton<UIManager>.instance.ChangePage("PageMain", true, true);
+            UIManager.instance.ChangePage("PageMain", true, true);
         else
-            MonoBehaviourSingleton<UIManager>.instance.ClosePage();
+            UIManager.instance.ClosePage();
     }
 
     //--------------------------------------------------
@@ -93,7 +93,7 @@ public class PageControls : PageBase
         base.OnUpdate();
 
         // refresh all panels that needing connection updates
-        if (MonoBehaviourSingleton<InputPlayers>.instance.CheckAllChannelsConnections(false))
+        if (InputPlayers.instance.CheckAllChannelsConnections(false))
             for (var i = 0; i < 4; i++)
                 SetPanelConnection(i);
 
@@ -116,7 +116,7 @@ public class PageControls : PageBase
         // m_deviceMapping packs two values: the group is mapping / 3 (0 gamepad, otherwise
         // keyboard) and the scheme is mapping % 3. For example, 4 means keyboard with the left
         // scheme.
-        ConfigDataControls cfg = MonoBehaviourSingleton<Config>.instance.m_data.m_controls[pl];
+        ConfigDataControls cfg = Config.instance.m_data.m_controls[pl];
 
         // get all needed variables
         Transform panel   = transform.FindChild("PlayerControls" + (pl + 1));
@@ -190,7 +190,7 @@ public class PageControls : PageBase
         var disconnected = panel.FindChild("Disconnected");
 
         // query for channel connection status
-        int connection = MonoBehaviourSingleton<InputPlayers>.instance.GetInputChannelConnection(p);
+        int connection = InputPlayers.instance.GetInputChannelConnection(p);
         
         // enable/disable disconnected text
         if (p != -1)
@@ -205,7 +205,7 @@ public class PageControls : PageBase
         var photo = panel.FindChild("Photo");
 
         // setup profile avatar image
-        int avatarIndex = MonoBehaviourSingleton<Game>.instance.GetPlayerProfile(p).m_avatarIndex;
+        int avatarIndex = Game.instance.GetPlayerProfile(p).m_avatarIndex;
         if (p != -1)
             photo.GetComponent<Image>().sprite = Resources.Load<Sprite>("PlayersPhotos/player_photo_" + (avatarIndex + 1).ToString("00"));
     }
@@ -294,7 +294,7 @@ public class PageControls : PageBase
         }
 
         // send player to detect their controls
-        MonoBehaviourSingleton<UIManager>.instance.OpenPage("PageDetectControl");
+        UIManager.instance.OpenPage("PageDetectControl");
     }
     
     //--------------------------------------------------
@@ -325,7 +325,7 @@ public class PageControls : PageBase
     {
         // Device cycling walks gamepads 0..3 and then keyboard, five steps, and leaves the scheme
         // unchanged.
-        ConfigDataControls cfg = MonoBehaviourSingleton<Config>.instance.m_data.m_controls[m_focusPanel];
+        ConfigDataControls cfg = Config.instance.m_data.m_controls[m_focusPanel];
 
         // retrieve internal mapping group (gamepad or keyboard), the joystick index and the control scheme
         int groupMapping  = cfg.m_deviceMapping / 3;
@@ -357,7 +357,7 @@ public class PageControls : PageBase
 
     public void OnChangeScheme()
     {
-        ConfigDataControls cfg = MonoBehaviourSingleton<Config>.instance.m_data.m_controls[m_focusPanel];
+        ConfigDataControls cfg = Config.instance.m_data.m_controls[m_focusPanel];
 
         // retrieve internal mapping group (gamepad or keyboard), the joystick index and the control scheme
         int groupMapping  = cfg.m_deviceMapping / 3;
@@ -379,7 +379,7 @@ public class PageControls : PageBase
 
     public void OnChangeAligned()
     {
-        ConfigDataControls cfg = MonoBehaviourSingleton<Config>.instance.m_data.m_controls[m_focusPanel];
+        ConfigDataControls cfg = Config.instance.m_data.m_controls[m_focusPanel];
 
         // cycle it
         cfg.m_moveAligned = (cfg.m_moveAligned + 1) % 2;
@@ -391,7 +391,7 @@ public class PageControls : PageBase
 
     public void OnChangeSmooth()
     {
-        ConfigDataControls cfg = MonoBehaviourSingleton<Config>.instance.m_data.m_controls[m_focusPanel];
+        ConfigDataControls cfg = Config.instance.m_data.m_controls[m_focusPanel];
 
         // cycle it
         cfg.m_moveSmooth = (cfg.m_moveSmooth + 1) % 3;
@@ -405,7 +405,7 @@ public class PageControls : PageBase
     {
         // The config is saved before the channel is reassigned, so the stored values are what gets
         // applied and shown.
-        MonoBehaviourSingleton<Config>.instance.SaveConfig();
+        Config.instance.SaveConfig();
 
         // The channel is reassigned before the panel is redrawn, so the connection label reflects
         // the new device.
@@ -419,13 +419,13 @@ public class PageControls : PageBase
 
     public static void ApplyPlayerConfig(int idx)
     {
-        ConfigDataControls cfg = MonoBehaviourSingleton<Config>.instance.m_data.m_controls[idx];
+        ConfigDataControls cfg = Config.instance.m_data.m_controls[idx];
 
         // refresh connection, to avoid setting a controller that's being use
-        MonoBehaviourSingleton<InputPlayers>.instance.UnassignInputChannel(idx);
+        InputPlayers.instance.UnassignInputChannel(idx);
 
         // assign input channel again
-        MonoBehaviourSingleton<InputPlayers>.instance.AssignInputChannel(idx, cfg.m_deviceIndex, cfg.m_deviceMapping, true);
+        InputPlayers.instance.AssignInputChannel(idx, cfg.m_deviceIndex, cfg.m_deviceMapping, true);
     }
 
     //--------------------------------------------------
@@ -441,7 +441,7 @@ public class PageControls : PageBase
 
     public static void ApplyCustomPlayerConfig(int idx, int deviceIndex, int deviceMapping, int moveAligned, int moveSmooth)
     {
-        ConfigDataControls cfg = MonoBehaviourSingleton<Config>.instance.m_data.m_controls[idx];
+        ConfigDataControls cfg = Config.instance.m_data.m_controls[idx];
 
         cfg.m_deviceIndex = deviceIndex;
         cfg.m_deviceMapping = deviceMapping;
@@ -456,7 +456,7 @@ public class PageControls : PageBase
     private void ShakeControl(int idx)
     {
         // check if there are any gamepad with the corresponding index connected
-        var channels = MonoBehaviourSingleton<InputPlayers>.instance.m_channels;
+        var channels = InputPlayers.instance.m_channels;
         for (var i = 0; i < channels.Length; i++)
         {
             var channel = channels[i];

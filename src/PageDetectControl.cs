@@ -21,25 +21,25 @@ public class PageDetectControl : PageBase
         int pl = PageControls.instance.GetCurrentPanel();
         // Returns true only on the frame a device gets assigned to channel pl; the code below runs
         // once per detection.
-        if (MonoBehaviourSingleton<InputPlayers>.instance.ManuallyAssignInputChannel(pl))
+        if (InputPlayers.instance.ManuallyAssignInputChannel(pl))
         {
-            ConfigDataControls cfg = MonoBehaviourSingleton<Config>.instance.m_data.m_controls[pl];
-            PlayerInputChannel channel = MonoBehaviourSingleton<InputPlayers>.instance.m_channels[pl];
+            ConfigDataControls cfg = Config.instance.m_data.m_controls[pl];
+            PlayerInputChannel channel = InputPlayers.instance.m_channels[pl];
 
             // set current device configuration
             cfg.m_deviceIndex = channel.m_deviceIndex;
             // The mapping is stored as its index, in the same packed group*3+scheme form that
             // PageControls decodes.
-            cfg.m_deviceMapping = MonoBehaviourSingleton<InputPlayers>.instance.GetMappingIndex(channel.m_mapping);
+            cfg.m_deviceMapping = InputPlayers.instance.GetMappingIndex(channel.m_mapping);
 
             // save changes
             PageControls.instance.ChangeConfig();
 
             // avoid processing the action that kicked the detect control procedure
-            MonoBehaviourSingleton<InputMenus>.instance.PurgeActions();
+            InputMenus.instance.PurgeActions();
 
             // back to settings!
-            MonoBehaviourSingleton<UIManager>.instance.ClosePage();
+            UIManager.instance.ClosePage();
         }
     }
 }

@@ -34,13 +34,13 @@ public class PageEnding : PageBase
 
         // This flag picks the success or failure setup here, the camera in GetCameraName, and the
         // branch in OnContinue.
-        bool levelSuccessful = MonoBehaviourSingleton<Game>.instance.m_progression.m_levelSuccessful;
+        bool levelSuccessful = Game.instance.m_progression.m_levelSuccessful;
 
         // get us some important scene roots
-        m_spawnRoot = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("PlayerSpawners").transform;
+        m_spawnRoot = Game.instance.m_sceneAccess.Find("PlayerSpawners").transform;
 
         // make players stop looking like shadows
-        MonoBehaviourSingleton<Game>.instance.m_playersLighting = true;
+        Game.instance.m_playersLighting = true;
 
         // clear whatever old stuff could be in stage
         ClearScene();
@@ -59,14 +59,14 @@ public class PageEnding : PageBase
         base.OnClose();
 
         // despawn our players, we'll give them back to the game now
-        MonoBehaviourSingleton<Game>.instance.DespawnPlayers();
+        Game.instance.DespawnPlayers();
     }
     
     //--------------------------------------------------
 
     public override string GetCameraName()
     {
-        return MonoBehaviourSingleton<Game>.instance.m_progression.m_levelSuccessful ? "CameraSuccess" : "CameraGameOver";
+        return Game.instance.m_progression.m_levelSuccessful ? "CameraSuccess" : "CameraGameOver";
     }
     
     //--------------------------------------------------
@@ -75,7 +75,7 @@ public class PageEnding : PageBase
     {
         // More than one raid counts as a campaign. A campaign stops after the first sequence until
         // Continue; a single raid goes straight into the second sequence.
-        return MonoBehaviourSingleton<Config>.instance.m_data.m_raidsCount > 1;
+        return Config.instance.m_data.m_raidsCount > 1;
     }
 
     //--------------------------------------------------
@@ -83,7 +83,7 @@ public class PageEnding : PageBase
     private void SetupSuccessful()
     {
         // spawn final players position
-        MonoBehaviourSingleton<Game>.instance.SpawnPlayers(m_spawnRoot, false);
+        Game.instance.SpawnPlayers(m_spawnRoot, false);
 
         // reorganize players place in a ring and setup chests
         SetupPlayers();
@@ -96,7 +96,7 @@ public class PageEnding : PageBase
         HideScoreBar(false);
 
         // make sure sunken pole is hidden
-        MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("SunkenPole").gameObject.SetActive(false);
+        Game.instance.m_sceneAccess.Find("SunkenPole").gameObject.SetActive(false);
 
         // start the animation sequence
         m_sequence = 1;
@@ -122,13 +122,13 @@ public class PageEnding : PageBase
         over.gameObject.SetActive(true);
 
         // make sure the ark model is hidden
-        MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("ArkModel").gameObject.SetActive(false);
+        Game.instance.m_sceneAccess.Find("ArkModel").gameObject.SetActive(false);
 
         // set the game over sea horizon
         SetHorizon("HorizonGameOver");
 
         // compute the camera phi, then let the Buoyancy script work
-        MonoBehaviourSingleton<CameraManager>.instance.OnUpdate();
+        CameraManager.instance.OnUpdate();
         var water = Camera.main.GetComponent<WaterFloater>();
         water.enabled = true;
         water.Initialize();
@@ -180,7 +180,7 @@ public class PageEnding : PageBase
     {
         // this sets the players at their final position
 
-        var actives = MonoBehaviourSingleton<Game>.instance.GetActivePlayersList();
+        var actives = Game.instance.GetActivePlayersList();
 
         for (var i = 0; i < actives.Count; i++)
         {
@@ -189,7 +189,7 @@ public class PageEnding : PageBase
             var idx = p;
 
             // find player and reparent him to its spawner!
-            var player = MonoBehaviourSingleton<Game>.instance.GetPlayer(p);
+            var player = Game.instance.GetPlayer(p);
             var spawner = GetPlayerSpawn(idx);
             player.transform.parent = spawner;
             player.SetTransform(spawner, Vector3.zero);
@@ -204,7 +204,7 @@ public class PageEnding : PageBase
 
         m_chests = new EndChest[4];
 
-        var actives = MonoBehaviourSingleton<Game>.instance.GetActivePlayersList();
+        var actives = Game.instance.GetActivePlayersList();
 
         for (var i = 0; i < actives.Count; i++)
         {
@@ -280,7 +280,7 @@ public class PageEnding : PageBase
 
         // give treasure badges, one by one!
 
-        for (var i = 0; i < MonoBehaviourSingleton<Game>.instance.GetActivePlayersCount(); i++)
+        for (var i = 0; i < Game.instance.GetActivePlayersCount(); i++)
         {
             GiveTreasureBadge(i);
             yield return new WaitForSeconds(0.5f);
@@ -342,7 +342,7 @@ public class PageEnding : PageBase
         yield return new WaitForSeconds(0.5f);
 
         // now make the computation of players ranks places!!
-        MonoBehaviourSingleton<Game>.instance.m_progression.ComputePlayersPlaces();
+        Game.instance.m_progression.ComputePlayersPlaces();
 
         yield return new WaitForSeconds(0.3f);
 
@@ -357,7 +357,7 @@ public class PageEnding : PageBase
         FocusOnWinner();
 
         // "Fall" (continue to the next raid) is offered only when more raids remain.
-        if (!MonoBehaviourSingleton<Game>.instance.m_progression.IsLastRaid())
+        if (!Game.instance.m_progression.IsLastRaid())
             EnableNavigatorAction(1, true);
 
         SetNavigatorActive(true);
@@ -457,7 +457,7 @@ public class PageEnding : PageBase
     private void ActivateScoreCounters(bool active)
     {
         for (var i = 0; i < 4; i++)
-            ActivateScoreCounter(i, active && MonoBehaviourSingleton<Game>.instance.IsPlayerActive(i));
+            ActivateScoreCounter(i, active && Game.instance.IsPlayerActive(i));
     }
 
     //--------------------------------------------------
@@ -468,7 +468,7 @@ public class PageEnding : PageBase
 
         for (var i = 0; i < 4; i++)
         {
-            ActivateScore(i, MonoBehaviourSingleton<Game>.instance.IsPlayerActive(i));
+            ActivateScore(i, Game.instance.IsPlayerActive(i));
             ActivateScoreCounter(i, false);
             HideBadge(i);
             SetScore(i, 0, false);
@@ -482,14 +482,14 @@ public class PageEnding : PageBase
 
     private void SetScoreBarColors()
     {
-        var actives = MonoBehaviourSingleton<Game>.instance.GetActivePlayersList();
+        var actives = Game.instance.GetActivePlayersList();
         
         for (var i = 0; i < actives.Count; i++)
         {
             var p = actives[i];
             var idx = p;
 
-            uint color = MonoBehaviourSingleton<Game>.instance.GetPlayerProfile(p).GetColor();
+            uint color = Game.instance.GetPlayerProfile(p).GetColor();
             SetScoreColor(idx, color);
         }
     }
@@ -498,14 +498,14 @@ public class PageEnding : PageBase
 
     private void SetScoreBarFromChests(bool animated = false)
     {
-        var actives = MonoBehaviourSingleton<Game>.instance.GetActivePlayersList();
+        var actives = Game.instance.GetActivePlayersList();
 
         for (var i = 0; i < actives.Count; i++)
         {
             var p = actives[i];
             var idx = p;
 
-            int score = MonoBehaviourSingleton<Game>.instance.GetPlayerProfile(p).m_totalScore;
+            int score = Game.instance.GetPlayerProfile(p).m_totalScore;
             SetScore(idx, score, animated);
         }
     }
@@ -514,7 +514,7 @@ public class PageEnding : PageBase
 
     private void SetScoreBarFromChestsTreasures(bool animated = false)
     {
-        var actives = MonoBehaviourSingleton<Game>.instance.GetActivePlayersList();
+        var actives = Game.instance.GetActivePlayersList();
 
         for (var i = 0; i < actives.Count; i++)
         {
@@ -530,15 +530,15 @@ public class PageEnding : PageBase
 
     private void UpdateChestScoresWithRaidLoot()
     {
-        var actives = MonoBehaviourSingleton<Game>.instance.GetActivePlayersList();
+        var actives = Game.instance.GetActivePlayersList();
 
         for (var i = 0; i < actives.Count; i++)
         {
             var p = actives[i];
 
             // store redeemed treasure value into profile!
-            int score = MonoBehaviourSingleton<Game>.instance.GetPlayerProfile(p).GetTreasureScore();
-            MonoBehaviourSingleton<Game>.instance.GetPlayerProfile(p).m_totalScore += score;
+            int score = Game.instance.GetPlayerProfile(p).GetTreasureScore();
+            Game.instance.GetPlayerProfile(p).m_totalScore += score;
         }
     }
 
@@ -546,7 +546,7 @@ public class PageEnding : PageBase
 
     private bool AreAllScoresReady()
     {
-        var actives = MonoBehaviourSingleton<Game>.instance.GetActivePlayersList();
+        var actives = Game.instance.GetActivePlayersList();
 
         for (var i = 0; i < actives.Count; i++)
         {
@@ -590,11 +590,11 @@ public class PageEnding : PageBase
 
     private void GiveTreasureBadge(int orderedBadgeIndex)
     {
-        var actives = MonoBehaviourSingleton<Game>.instance.GetActivePlayersSortedByTreasureList();
+        var actives = Game.instance.GetActivePlayersSortedByTreasureList();
         var p = actives[orderedBadgeIndex];
 
         // badge getter data
-        var profile  = MonoBehaviourSingleton<Game>.instance.GetPlayerProfile(p);
+        var profile  = Game.instance.GetPlayerProfile(p);
         int idx      = profile.m_id;
         int score    = profile.GetTreasureScore();
         int position = orderedBadgeIndex;
@@ -611,7 +611,7 @@ public class PageEnding : PageBase
         if (looter && orderedBadgeIndex > 0)
         {
             var pAbove = actives[orderedBadgeIndex - 1];
-            var profileAbove = MonoBehaviourSingleton<Game>.instance.GetPlayerProfile(pAbove);
+            var profileAbove = Game.instance.GetPlayerProfile(pAbove);
 
             // A tie with the next lower player gives no looter; the badge drops one position, to
             // the neighbour's title. For example, with four players, index 3 tied becomes KEEPER.
@@ -639,7 +639,7 @@ public class PageEnding : PageBase
 
     private void GiveCampaignWinnerBadge()
     {
-        var actives = MonoBehaviourSingleton<Game>.instance.GetActivePlayersSortedList();
+        var actives = Game.instance.GetActivePlayersSortedList();
         // The campaign winner is taken as the first entry of the sorted list.
         var p = actives[0];
         var idx = p;
@@ -662,14 +662,14 @@ public class PageEnding : PageBase
         // this is process used after the second sequence, when the players are reordered
         // so there are some who earn more points than others
 
-        var actives = MonoBehaviourSingleton<Game>.instance.GetActivePlayersList();
+        var actives = Game.instance.GetActivePlayersList();
 
         for (var i = 0; i < actives.Count; i++)
         {
             var p = actives[i];
             var idx = p;
 
-            if (MonoBehaviourSingleton<Game>.instance.GetPlayerProfile(p).m_place != MonoBehaviourSingleton<Game>.instance.GetPlayerProfile(p).m_placeOld)
+            if (Game.instance.GetPlayerProfile(p).m_place != Game.instance.GetPlayerProfile(p).m_placeOld)
                 GetPlayerSpawn(idx).FindChild("FX").GetComponent<ParticleSystem>().Play(true);
         }
     }
@@ -680,8 +680,8 @@ public class PageEnding : PageBase
     {
         // Players whose place changed are moved 100 units below the origin, out of sight.
         for (var i = 0; i < 4; i++)
-            if (MonoBehaviourSingleton<Game>.instance.IsPlayerActive(i) && MonoBehaviourSingleton<Game>.instance.GetPlayerProfile(i).m_place != MonoBehaviourSingleton<Game>.instance.GetPlayerProfile(i).m_placeOld)
-                MonoBehaviourSingleton<Game>.instance.GetPlayer(i).transform.position = -Vector3.up * 100f;
+            if (Game.instance.IsPlayerActive(i) && Game.instance.GetPlayerProfile(i).m_place != Game.instance.GetPlayerProfile(i).m_placeOld)
+                Game.instance.GetPlayer(i).transform.position = -Vector3.up * 100f;
     }
 
     //--------------------------------------------------
@@ -717,7 +717,7 @@ public class PageEnding : PageBase
         SetCamera("CameraFocus" + num, 0.5f, GFCurve.EasyOut3);
 
         // get the relative players stage focus root
-        Transform focus = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("PlayersFocus" + num).transform;
+        Transform focus = Game.instance.m_sceneAccess.Find("PlayersFocus" + num).transform;
 
         // change spawns positions to match the winner spawn point and new ring formation setup
         for (var i = 0; i < 4; i++)
@@ -746,7 +746,7 @@ public class PageEnding : PageBase
         int idx;
         if (IsCampaign())
         {
-            var actives = MonoBehaviourSingleton<Game>.instance.GetActivePlayersSortedList();
+            var actives = Game.instance.GetActivePlayersSortedList();
             var p = actives[0];
             idx = p;
         }
@@ -754,7 +754,7 @@ public class PageEnding : PageBase
         {
             // A single raid has no ranking by totals; its winner is the last entry of the
             // ascending treasure list, the most treasure.
-            var actives = MonoBehaviourSingleton<Game>.instance.GetActivePlayersSortedByTreasureList();
+            var actives = Game.instance.GetActivePlayersSortedByTreasureList();
             var p = actives[actives.Count - 1];
             idx = p;
         }
@@ -762,7 +762,7 @@ public class PageEnding : PageBase
         SetFocusOnPlayer(idx);
 
         // in a campaign, show the game finished text if it matches last raid
-        if (MonoBehaviourSingleton<Game>.instance.m_progression.IsLastRaid())
+        if (Game.instance.m_progression.IsLastRaid())
         {
             var final = transform.FindChild("GameFinished");
             final.gameObject.SetActive(true);
@@ -773,8 +773,8 @@ public class PageEnding : PageBase
 
     private void SetHorizon(string targetName)
     {
-        Transform horiz = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("Horizon").transform;
-        Transform targ = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find(targetName).transform;
+        Transform horiz = Game.instance.m_sceneAccess.Find("Horizon").transform;
+        Transform targ = Game.instance.m_sceneAccess.Find(targetName).transform;
 
         horiz.position = targ.position;
         horiz.rotation = targ.rotation;
@@ -785,8 +785,8 @@ public class PageEnding : PageBase
 
     private void SetWater(string targetName)
     {
-        Transform horiz = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("WaterMenu").transform;
-        Transform targ = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find(targetName).transform;
+        Transform horiz = Game.instance.m_sceneAccess.Find("WaterMenu").transform;
+        Transform targ = Game.instance.m_sceneAccess.Find(targetName).transform;
 
         horiz.position = targ.position;
         horiz.rotation = targ.rotation;
@@ -799,7 +799,7 @@ public class PageEnding : PageBase
     {
         // depending on what we're showing, the action will be different
 
-        if (MonoBehaviourSingleton<Game>.instance.m_progression.m_levelSuccessful)
+        if (Game.instance.m_progression.m_levelSuccessful)
             if (m_sequence == 1)
             {
                 m_sequence = 2;
@@ -813,12 +813,12 @@ public class PageEnding : PageBase
                  HideBadges();
                  HideScoreBar(true);
 
-                 if (!MonoBehaviourSingleton<Game>.instance.m_progression.IsLastRaid())
-                     MonoBehaviourSingleton<Game>.instance.ContinueGameSession();
+                 if (!Game.instance.m_progression.IsLastRaid())
+                     Game.instance.ContinueGameSession();
                  else
-                     MonoBehaviourSingleton<Game>.instance.FinishGameSession();
+                     Game.instance.FinishGameSession();
             }
         else
-            MonoBehaviourSingleton<Game>.instance.FinishGameSession();
+            Game.instance.FinishGameSession();
     }
 }

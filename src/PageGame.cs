@@ -45,12 +45,12 @@ public class PageGame : PageBase
 
 		// The scene must contain objects named "Setup" and "Ark"; the level session starts only
 		// after both are found.
-		m_levelConfig = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("Setup").GetComponent<LevelConfig>();
-		m_ark = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("Ark").GetComponent<Ark>();
+		m_levelConfig = Game.instance.m_sceneAccess.Find("Setup").GetComponent<LevelConfig>();
+		m_ark = Game.instance.m_sceneAccess.Find("Ark").GetComponent<Ark>();
 
-		MonoBehaviourSingleton<Game>.instance.m_playersLighting = true;
+		Game.instance.m_playersLighting = true;
 
-		MonoBehaviourSingleton<Game>.instance.OnStartLevelSession();
+		Game.instance.OnStartLevelSession();
 
 		m_ark.OnStart();
 
@@ -60,11 +60,11 @@ public class PageGame : PageBase
 		m_cameraBehavior = GetComponent<CameraBehavior>();
 		m_cameraBehavior.OnStart();
 	
-		MonoBehaviourSingleton<WaterMeter>.instance.OnStart();
+		WaterMeter.instance.OnStart();
 	
 		// The debug camera is optional; its first child camera supplies the end pose of the
 		// fly-through.
-		GameObject debugCameraObj = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("DebugCamera");
+		GameObject debugCameraObj = Game.instance.m_sceneAccess.Find("DebugCamera");
 		if (debugCameraObj)
 		{
 			m_debugCamera = debugCameraObj.GetComponent<Camera>();
@@ -79,18 +79,18 @@ public class PageGame : PageBase
 
 		PauseGame(false);
 
-		MonoBehaviourSingleton<Game>.instance.DespawnPlayers();
+		Game.instance.DespawnPlayers();
 
 		m_levelConfig = null;
 		m_ark = null;
 
-		MonoBehaviourSingleton<Game>.instance.OnEndLevelSession();
+		Game.instance.OnEndLevelSession();
 
 		// Only leaving for the main menu ends the game session; moving to another level keeps it
 		// alive.
 		if (PageLoading.GetNextPage() == "PageMain")
 		{
-			MonoBehaviourSingleton<Game>.instance.OnEndGameSession();
+			Game.instance.OnEndGameSession();
 		}
 	}
 
@@ -102,15 +102,15 @@ public class PageGame : PageBase
 		// to all players and time scale goes back to 1.
 		if (m_pause)
 		{
-			MonoBehaviourSingleton<InputMenus>.instance.SetSingleOwner(false);
+			InputMenus.instance.SetSingleOwner(false);
 			PauseGame(false);
 		}
 
-		MonoBehaviourSingleton<Game>.instance.UpdatePlayersInput();
+		Game.instance.UpdatePlayersInput();
 
-		MonoBehaviourSingleton<Game>.instance.UpdatePlayers();
+		Game.instance.UpdatePlayers();
 
-		MonoBehaviourSingleton<ItemsManager>.instance.UpdateRespawn();
+		ItemsManager.instance.UpdateRespawn();
 
 		// Try to respawn / join
 		bool playersChanged = false;
@@ -142,7 +142,7 @@ public class PageGame : PageBase
 				pose = CameraPose.FromCamera(m_debugCamera);
 			}
 
-			MonoBehaviourSingleton<CameraManager>.instance.SetPose(pose);
+			CameraManager.instance.SetPose(pose);
 		}
 		else
 		{
@@ -150,7 +150,7 @@ public class PageGame : PageBase
 			m_debugCameraTime = 0.0f;
 		}
 
-		MonoBehaviourSingleton<WaterMeter>.instance.OnUpdate();
+		WaterMeter.instance.OnUpdate();
 	}
 
 	/// <summary>
@@ -162,9 +162,9 @@ public class PageGame : PageBase
 		bool somethingChanged = false;
 		for (int playerIdx = 0; playerIdx < 4; ++playerIdx)
 		{
-			if (MonoBehaviourSingleton<Game>.instance.IsPlayerActive(playerIdx))
+			if (Game.instance.IsPlayerActive(playerIdx))
 			{
-				PlayerProfile profile = MonoBehaviourSingleton<Game>.instance.GetPlayerProfile(playerIdx);
+				PlayerProfile profile = Game.instance.GetPlayerProfile(playerIdx);
 				if (profile.m_respawn)
 				{
 					if (CanRespawnPlayer(playerIdx))
@@ -189,17 +189,17 @@ public class PageGame : PageBase
 		bool somethingChanged = false;
 		for (int playerIdx = 0; playerIdx < 4; ++playerIdx)
 		{
-			if (MonoBehaviourSingleton<Game>.instance.IsPlayerActive(playerIdx))
+			if (Game.instance.IsPlayerActive(playerIdx))
 			{
 				continue;
 			}
 
-			PlayerInputChannel inputChannel = MonoBehaviourSingleton<InputPlayers>.instance.m_channels[playerIdx];
+			PlayerInputChannel inputChannel = InputPlayers.instance.m_channels[playerIdx];
 			if (inputChannel.GetButtonDown(JoypadButton.Jump))
 			{
 				if (CanRespawnPlayer(playerIdx))
 				{
-					MonoBehaviourSingleton<Game>.instance.GetPlayerProfile(playerIdx).ActivatePlayer();
+					Game.instance.GetPlayerProfile(playerIdx).ActivatePlayer();
 					SpawnPlayer(playerIdx, true);
 					somethingChanged = true;
 				}
@@ -228,13 +228,13 @@ public class PageGame : PageBase
 	{
 		for (int playerIdx = 0; playerIdx < 4; ++playerIdx)
 		{
-			if (MonoBehaviourSingleton<Game>.instance.IsPlayerActive(playerIdx))
+			if (Game.instance.IsPlayerActive(playerIdx))
 			{
 				SpawnPlayer(playerIdx);
 			}
 		}
 
-		Transform playerSpawners = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("PlayerSpawners").transform;
+		Transform playerSpawners = Game.instance.m_sceneAccess.Find("PlayerSpawners").transform;
 		// Spawners are disabled after the initial spawn, but their transforms remain readable for
 		// later respawns.
 		playerSpawners.gameObject.SetActive(false);	// To avoid processing it.
@@ -242,13 +242,13 @@ public class PageGame : PageBase
 
 	private	void	SpawnPlayer(int idx, bool air = false)
 	{
-		PlayerProfile profile = MonoBehaviourSingleton<Game>.instance.m_playerProfiles[idx];
+		PlayerProfile profile = Game.instance.m_playerProfiles[idx];
 		profile.SpawnPlayer(GetFreeSpawner(), true, air);
 	}
 
 	private	void	DespawnPlayer(int idx)
 	{
-		PlayerProfile profile = MonoBehaviourSingleton<Game>.instance.m_playerProfiles[idx];
+		PlayerProfile profile = Game.instance.m_playerProfiles[idx];
 		profile.DespawnPlayer();
 	}
 
@@ -263,7 +263,7 @@ public class PageGame : PageBase
 	/// </summary>
 	public Transform GetFreeSpawner()
 	{
-		Transform playerSpawners = MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("PlayerSpawners").transform;
+		Transform playerSpawners = Game.instance.m_sceneAccess.Find("PlayerSpawners").transform;
 		int numPlayerSpawners = playerSpawners.childCount;
 
 		// A random start index spreads spawns out; the modulo walk still checks every spawner
@@ -284,9 +284,9 @@ public class PageGame : PageBase
 			bool hasPlayer = false;
 			for (int idx = 0; idx < 4; ++idx)
 			{
-				if (MonoBehaviourSingleton<Game>.instance.IsPlayerActive(idx))
+				if (Game.instance.IsPlayerActive(idx))
 				{
-					Player player = MonoBehaviourSingleton<Game>.instance.GetPlayer(idx);
+					Player player = Game.instance.GetPlayer(idx);
 					if (player)
 					{
 						Vector3 playerPos = player.transform.position;
@@ -323,14 +323,14 @@ public class PageGame : PageBase
 	/// </summary>
 	public	void	OnBigWaveFinished()
 	{
-		if (!MonoBehaviourSingleton<Game>.instance.m_progression.HasFinishedArkWork())
+		if (!Game.instance.m_progression.HasFinishedArkWork())
 		{
-			MonoBehaviourSingleton<Game>.instance.EndLevelSession(false);
+			Game.instance.EndLevelSession(false);
 		}
 	}
 
 	public	void	OnArkFinished()
 	{
-		MonoBehaviourSingleton<Game>.instance.EndLevelSession(true);
+		Game.instance.EndLevelSession(true);
 	}
 }

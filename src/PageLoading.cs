@@ -29,8 +29,8 @@ public class PageLoading : PageBase
 	{
 		base.OnOpen();
 
-		MonoBehaviourSingleton<Game>.instance.LoadScene(m_nextSceneName);
-		MonoBehaviourSingleton<Fade>.instance.SetFade(0.0f);		// Instant (out of frame).
+		Game.instance.LoadScene(m_nextSceneName);
+		Fade.instance.SetFade(0.0f);		// Instant (out of frame).
 
 		m_loadingTime = Time.time;
 	}
@@ -39,10 +39,10 @@ public class PageLoading : PageBase
 	{
 		base.OnUpdate();
 
-		if (!MonoBehaviourSingleton<Game>.instance.m_isSceneLoading && Time.time > m_loadingTime)
+		if (!Game.instance.m_isSceneLoading && Time.time > m_loadingTime)
 		{
-			MonoBehaviourSingleton<Fade>.instance.SetFade(1.0f);		// Animated (back to color).
-			MonoBehaviourSingleton<UIManager>.instance.ChangePage(m_nextPageName, false, true);
+			Fade.instance.SetFade(1.0f);		// Animated (back to color).
+			UIManager.instance.ChangePage(m_nextPageName, false, true);
 		}
 	}
 }

@@ -10,17 +10,17 @@ public class PageMenu : PageBase
 	{
 		base.OnOpen();
 
-		MonoBehaviourSingleton<AudioManager>.instance.PlayMusic(MusicID.Default, true);
+		AudioManager.instance.PlayMusic(MusicID.Default, true);
 
 		PageControls.ApplyAllPlayerConfigs();
 
-		MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("SubsceneMain").SetActive(true);
-		MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("SubsceneAvatars").SetActive(false);
+		Game.instance.m_sceneAccess.Find("SubsceneMain").SetActive(true);
+		Game.instance.m_sceneAccess.Find("SubsceneAvatars").SetActive(false);
 
 		// Builds the label from the application version and the configured build name.
-		MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("Alpha").GetComponent<UnityEngine.UI.Text>().text = "ALPHA DEMO  v" + Application.version + " " + MonoBehaviourSingleton<Config>.instance.BuildName;
+		Game.instance.m_sceneAccess.Find("Alpha").GetComponent<UnityEngine.UI.Text>().text = "ALPHA DEMO  v" + Application.version + " " + Config.instance.BuildName;
 
-		MonoBehaviourSingleton<InputMenus>.instance.SetSingleOwner(false);
+		InputMenus.instance.SetSingleOwner(false);
 	}
 
 	public override void OnClose()
@@ -33,7 +33,7 @@ public class PageMenu : PageBase
 	/// </summary>
 	public static void ShowFog(bool mainFog)
 	{
-		MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("FogMain").SetActive(mainFog);
-		MonoBehaviourSingleton<Game>.instance.m_sceneAccess.Find("FogAvatars").SetActive(!mainFog);
+		Game.instance.m_sceneAccess.Find("FogMain").SetActive(mainFog);
+		Game.instance.m_sceneAccess.Find("FogAvatars").SetActive(!mainFog);
 	}
 }

@@ -46,7 +46,7 @@ public class PageMessage : PageBase
 
 		if (instance.IsOpen() == false)
 		{
-			MonoBehaviourSingleton<UIManager>.instance.OpenPage("PageMessage");
+			UIManager.instance.OpenPage("PageMessage");
 		}
 	}
 

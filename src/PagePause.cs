@@ -7,7 +7,7 @@ public class PagePause : PageBase
 		base.OnOpen();
 
 		// Whichever player pressed Start becomes the sole owner of menu input while paused.
-		int playerIdx = MonoBehaviourSingleton<InputMenus>.instance.GetActionSource(MenuAction.Start);
-		MonoBehaviourSingleton<InputMenus>.instance.SetSingleOwner(true, playerIdx);
+		int playerIdx = InputMenus.instance.GetActionSource(MenuAction.Start);
+		InputMenus.instance.SetSingleOwner(true, playerIdx);
 	}
 }

@@ -24,7 +24,7 @@ public class PageSplash : PageBase
 		// skip.
 		if (m_timer > 0.5f)
 		{
-			if (m_allowSkip && (MonoBehaviourSingleton<InputMenus>.instance.GetAction(MenuAction.A) || MonoBehaviourSingleton<InputMenus>.instance.GetAction(MenuAction.B)))
+			if (m_allowSkip && (InputMenus.instance.GetAction(MenuAction.A) || InputMenus.instance.GetAction(MenuAction.B)))
 			{
 				OnSkip();
 				return;
@@ -42,6 +42,6 @@ public class PageSplash : PageBase
 
 	public void OnSkip()
 	{
-		MonoBehaviourSingleton<Game>.instance.StartMain();
+		Game.instance.StartMain();
 	}
 }

@@ -25,7 +25,7 @@ public class PlayerProfile
     public void OnInit(int id)
     {
         m_id = id;
-        m_avatarIndex = MonoBehaviourSingleton<Config>.instance.m_data.m_avatars[id];
+        m_avatarIndex = Config.instance.m_data.m_avatars[id];
     }
 
     public void ActivatePlayer()
@@ -95,7 +95,7 @@ public class PlayerProfile
     {
         if (!m_player)
         {
-            GameObject go = UnityEngine.Object.Instantiate(MonoBehaviourSingleton<Game>.instance.m_avatars[m_avatarIndex]);
+            GameObject go = UnityEngine.Object.Instantiate(Game.instance.m_avatars[m_avatarIndex]);
             m_player = go.GetComponent<Player>();
             m_player.OnCreatePlayer(m_id);
         }

@@ -50,7 +50,7 @@ public class Progression
 
     public bool IsLastRaid()
     {
-        return m_raid >= MonoBehaviourSingleton<Config>.instance.m_data.m_raidsCount - 1;
+        return m_raid >= Config.instance.m_data.m_raidsCount - 1;
     }
 
     /// <summary>
@@ -58,7 +58,7 @@ public class Progression
     /// </summary>
     public float GetLevelTimeFactor()
     {
-        float raidTime = MonoBehaviourSingleton<Config>.instance.m_data.m_raidTime * 60.0f;
+        float raidTime = Config.instance.m_data.m_raidTime * 60.0f;
         return Mathf.Clamp01((Time.time - m_levelStartTime) / raidTime);
     }
 
@@ -86,7 +86,7 @@ public class Progression
     /// </summary>
     public void ComputePlayersPlaces()
     {
-        PlayerProfile[] profiles = MonoBehaviourSingleton<Game>.instance.m_playerProfiles;
+        PlayerProfile[] profiles = Game.instance.m_playerProfiles;
         foreach (PlayerProfile profile in profiles)
         {
             if (!profile.m_active)

@@ -33,7 +33,7 @@ public class UIManager : MonoBehaviourSingleton<UIManager>
 	{
 		if (fadeOut)
 		{
-			MonoBehaviourSingleton<Fade>.instance.FadeOut(FadeTime, () => DoChangePage(name, fadeIn));
+			Fade.instance.FadeOut(FadeTime, () => DoChangePage(name, fadeIn));
 		}
 		else
 		{
@@ -52,7 +52,7 @@ public class UIManager : MonoBehaviourSingleton<UIManager>
 
 		if (fadeIn)
 		{
-			MonoBehaviourSingleton<Fade>.instance.FadeIn(FadeTime, null);
+			Fade.instance.FadeIn(FadeTime, null);
 		}
 	}
 

@@ -50,7 +50,7 @@ public class Water : MonoBehaviour
 
     public static void PlaySplash(Vector3 pos, float alpha, float size)
     {
-        FXObj fx = MonoBehaviourSingleton<FXManager>.instance.PlayFX(FXID.Splash, new Vector3(pos.x, m_level, pos.z));
+        FXObj fx = FXManager.instance.PlayFX(FXID.Splash, new Vector3(pos.x, m_level, pos.z));
         if (fx)
         {
             fx.SetStartAlpha(alpha);
@@ -60,7 +60,7 @@ public class Water : MonoBehaviour
 
     public static void PlayRipple(Vector3 pos, float size)
     {
-        FXObj fx = MonoBehaviourSingleton<FXManager>.instance.PlayFX(FXID.Ripple, new Vector3(pos.x, m_level, pos.z));
+        FXObj fx = FXManager.instance.PlayFX(FXID.Ripple, new Vector3(pos.x, m_level, pos.z));
         if (fx)
         {
             fx.SetStartSize(size);
@@ -81,7 +81,7 @@ public class Water : MonoBehaviour
         transform.position = new Vector3(pos.x, m_level, pos.z);
         if (m_level == target)
         {
-            MonoBehaviourSingleton<Game>.instance.OnWaterReachedTarget(goingUp);
+            Game.instance.OnWaterReachedTarget(goingUp);
         }
     }
 }

@@ -138,8 +138,8 @@ public class WaterMeter : MonoBehaviourSingleton<WaterMeter>
 
 	private void UpdateTiming()
 	{
-		float factor = MonoBehaviourSingleton<Game>.instance.m_progression.GetLevelTimeFactor();
-		int timeIndex = MonoBehaviourSingleton<Game>.instance.m_progression.GetLevelTimeStage();
+		float factor = Game.instance.m_progression.GetLevelTimeFactor();
+		int timeIndex = Game.instance.m_progression.GetLevelTimeStage();
 
 		if (m_timeIndex != timeIndex)
 		{
@@ -153,10 +153,10 @@ public class WaterMeter : MonoBehaviourSingleton<WaterMeter>
 			else
 			{
 				m_timeIndex = timeIndex;
-				MonoBehaviourSingleton<AudioManager>.instance.PlaySound(SoundID.SeagulCall, 1.0f, 0.5f);
+				AudioManager.instance.PlaySound(SoundID.SeagulCall, 1.0f, 0.5f);
 			}
 
-			MonoBehaviourSingleton<AudioManager>.instance.PlaySound(SoundID.SteamBurst, factor, -0.5f);
+			AudioManager.instance.PlaySound(SoundID.SteamBurst, factor, -0.5f);
 
 			GetComponent<Shaker>().Shake();
 		}

@@ -58,7 +58,7 @@ public class WaveGenerator : MonoBehaviour
             return;
         }
 
-        float factor = MonoBehaviourSingleton<Game>.instance.m_progression.GetLevelTimeFactor();
+        float factor = Game.instance.m_progression.GetLevelTimeFactor();
         if (m_bigWave)
         {
             if (Water.GetWaterLevel() >= m_bigWaveLevel)

@@ -22,7 +22,7 @@ public static class Host
         PlayerLoop.LoadScene(fastStart != null ? new[] { "Main", fastStart } : new[] { "Main" });
         if (fastStart != null)
         {
-            MonoBehaviourSingleton<Game>.instance.m_startLevelFast = true;
+            Game.instance.m_startLevelFast = true;
         }
     }
 
@@ -111,7 +111,7 @@ public static class Host
             {
                 Console.WriteLine("  Item " + Item.GetItemTypeName(item.m_type) + " at " + item.transform.position);
             }
-            Console.WriteLine("  Ark work: " + MonoBehaviourSingleton<Game>.instance.m_progression.m_arkWork + " of " + PageGame.instance.m_levelConfig.m_arkWorkScore);
+            Console.WriteLine("  Ark work: " + Game.instance.m_progression.m_arkWork + " of " + PageGame.instance.m_levelConfig.m_arkWorkScore);
             Console.WriteLine("  Sea level: " + Water.GetWaterLevel().ToString("F2", CultureInfo.InvariantCulture));
         }
         foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>().Where(t => t.enabled && t.text != string.Empty))

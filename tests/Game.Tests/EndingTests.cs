@@ -91,7 +91,7 @@ public class EndingTests : GameTest
     public void InACampaignContinueCountsTheTotalsThenStartsTheNextRaid()
     {
         ToLevel();
-        MonoBehaviourSingleton<Config>.instance.m_data.m_raidsCount = 2;
+        Config.instance.m_data.m_raidsCount = 2;
         GiveLoot(0, ItemType.Gold, 2);
         PageGame.instance.OnArkFinished();
         Run("wait 300");

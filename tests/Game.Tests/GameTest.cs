@@ -47,7 +47,7 @@ public abstract class GameTest : IDisposable
 
     protected static Game Game
     {
-        get { return MonoBehaviourSingleton<Game>.instance; }
+        get { return Game.instance; }
     }
 
     /// <summary>

@@ -19,12 +19,12 @@ public class MenuTests : GameTest
 
     static PlayerInputChannel Channel(int index)
     {
-        return MonoBehaviourSingleton<InputPlayers>.instance.m_channels[index];
+        return InputPlayers.instance.m_channels[index];
     }
 
     static PlayerActionMapping Mapping(int index)
     {
-        return MonoBehaviourSingleton<InputPlayers>.instance.m_mappings[index];
+        return InputPlayers.instance.m_mappings[index];
     }
 
     [Fact]
@@ -60,7 +60,7 @@ public class MenuTests : GameTest
 
         Boot();
         Run("wait 1");
-        ConfigDataControls saved = MonoBehaviourSingleton<Config>.instance.m_data.m_controls[2];
+        ConfigDataControls saved = Config.instance.m_data.m_controls[2];
         Assert.Equal(new[] { 1, 0, 0, 0 }, new[] { saved.m_deviceIndex, saved.m_deviceMapping, saved.m_moveAligned, saved.m_moveSmooth });
     }
 
@@ -107,8 +107,8 @@ public class MenuTests : GameTest
         Run("click CONFIG");
         Assert.Equal(new[] { "Music ON", "VSynch: ON", "FPS: Max", "Show FPS: OFF", "SAVE CONFIG" }, GUILayout.Drawn.GetRange(12, 5));
 
-        AudioSource music = MonoBehaviourSingleton<AudioManager>.instance.GetComponent<AudioSource>();
-        ConfigData data = MonoBehaviourSingleton<Config>.instance.m_data;
+        AudioSource music = AudioManager.instance.GetComponent<AudioSource>();
+        ConfigData data = Config.instance.m_data;
         Run("click Music ON");
         Assert.Equal(new[] { 0, 0 }, new[] { data.m_musicVolume, (int)(music.volume * 10) });
         Run("click Music OFF");
@@ -123,7 +123,7 @@ public class MenuTests : GameTest
             rates.Add(Application.targetFrameRate);
         }
         Assert.Equal(new[] { 30, 60, 1000 }, rates);
-        Text fpsText = MonoBehaviourSingleton<FPS>.instance.GetComponent<Text>();
+        Text fpsText = FPS.instance.GetComponent<Text>();
         Assert.False(fpsText.enabled);
         Run("click Show FPS: OFF");
         Assert.True(fpsText.enabled);
@@ -132,7 +132,7 @@ public class MenuTests : GameTest
         Assert.Empty(GUILayout.Drawn);
         Boot();
         Run("wait 1");
-        data = MonoBehaviourSingleton<Config>.instance.m_data;
+        data = Config.instance.m_data;
         Assert.Equal(new[] { false, true }, new[] { data.m_vsynch, data.m_showFps });
         Assert.Equal(0, QualitySettings.vSyncCount);
     }
@@ -146,7 +146,7 @@ public class MenuTests : GameTest
         Run("click CONFIG");
         Assert.Equal(new[] { "Raids count 1", "Raid time: 4 min", "slider:4", "Counter takedown drop: NO", "SAVE CONFIG" }, GUILayout.Drawn.GetRange(6, 5));
 
-        ConfigData data = MonoBehaviourSingleton<Config>.instance.m_data;
+        ConfigData data = Config.instance.m_data;
         List<int> counts = new List<int>();
         for (int i = 0; i < 4; i++)
         {
@@ -174,7 +174,7 @@ public class MenuTests : GameTest
         Run("press LeftShift+LeftControl+F1", "click GAME");
         Assert.Equal(new[] { "Water meter  ON", "Level 1", "slider:0" }, GUILayout.Drawn.GetRange(3, 3));
         Run("click Water meter  ON");
-        Assert.False(MonoBehaviourSingleton<WaterMeter>.instance.IsActive());
+        Assert.False(WaterMeter.instance.IsActive());
 
         // With the waves off the sea heads for the forced level, snapped down to its 0.2 grid.
         GUILayout.SetSlider(0, 4.6f);
@@ -257,9 +257,9 @@ public class MenuTests : GameTest
     {
         File.WriteAllText(Path.Combine(m_data, "config.cfg"), "<?xml version=\"1.0\"?><ConfigData><m_musicVolume>1</m_musicVolume><m_raidTime>2");
         ToMenu();
-        ConfigData data = MonoBehaviourSingleton<Config>.instance.m_data;
+        ConfigData data = Config.instance.m_data;
         Assert.Equal(new[] { 3.0f, 4.0f }, new[] { data.m_musicVolume, data.m_raidTime });
         Assert.Equal(4, data.m_controls.Length);
-        Assert.Equal(0.4f, MonoBehaviourSingleton<AudioManager>.instance.GetComponent<AudioSource>().volume, 3);
+        Assert.Equal(0.4f, AudioManager.instance.GetComponent<AudioSource>().volume, 3);
     }
 }

@@ -263,7 +263,7 @@ public class PartsTests : GameTest
         ToMenu();
 
         // FPS shows the rate; Show turns its text and the backing image on.
-        Text fps = MonoBehaviourSingleton<FPS>.instance.GetComponent<Text>();
+        Text fps = FPS.instance.GetComponent<Text>();
         Image back = fps.transform.parent.GetComponent<Image>();
         Assert.Equal("60", fps.text);
         Assert.False(fps.enabled || back.enabled);
@@ -271,7 +271,7 @@ public class PartsTests : GameTest
         Assert.True(fps.enabled && back.enabled);
 
         // Fade calls back once the level passes 1 or 0, and runs on while paused.
-        Fade fade = MonoBehaviourSingleton<Fade>.instance;
+        Fade fade = Fade.instance;
         Image veil = fade.GetComponent<Image>();
         int calls = 0;
         Assert.False(fade.IsFading());

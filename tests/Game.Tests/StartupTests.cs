@@ -17,12 +17,12 @@ public class StartupTests : GameTest
         Boot();
         Run("wait 30");
         Assert.Equal(new[] { "PageLogo" }, OpenPages());
-        Assert.Equal(1, MonoBehaviourSingleton<Config>.instance.m_data.m_musicVolume);
+        Assert.Equal(1, Config.instance.m_data.m_musicVolume);
 
         Run("wait 300");
         Assert.Equal(new[] { "PageMain" }, OpenPages());
         Assert.True(SceneManager.GetSceneByName("Menu").isLoaded);
-        AudioSource music = MonoBehaviourSingleton<AudioManager>.instance.GetComponent<AudioSource>();
+        AudioSource music = AudioManager.instance.GetComponent<AudioSource>();
         Assert.True(music.isPlaying);
         Assert.Equal(0.1f, music.volume, 3);
     }
