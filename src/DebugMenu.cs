@@ -85,7 +85,7 @@ public class DebugMenu : MonoBehaviourSingleton<DebugMenu>
     /// </summary>
     public static bool Group(string name)
     {
-        bool val = default(bool);
+        bool val = false;
         if (!m_groups.TryGetValue(name, out val))
         {
             m_groups.Add(name, val);

@@ -23,7 +23,7 @@ public class FPS : MonoBehaviourSingleton<FPS>
     private void Start()
     {
         m_text = GetComponent<Text>();
-        if ((bool)m_text)
+        if (m_text)
         {
             StartCoroutine(ProcessFPS());
         }
@@ -54,7 +54,7 @@ public class FPS : MonoBehaviourSingleton<FPS>
         while (true)
         {
             // Frames 30, 60, 60 give accum 150 over 3 frames, shown as 50.
-            float fps = (frames == 0) ? 0f : (accum / (float)frames);
+            float fps = (frames == 0) ? 0f : (accum / frames);
             m_fps = Mathf.RoundToInt(fps);
             m_text.text = m_fps.ToString();
             accum = 0f;

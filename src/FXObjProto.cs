@@ -79,7 +79,7 @@ public class FXObjProto
     public FXObj InstantiateFX(bool activate)
     {
         FXObj fx = RetreiveFX();
-        if ((bool)fx)
+        if (fx)
         {
             // Unlike the other overload, this keeps the object's current position and rotation.
             fx.transform.parent = FXManager.instance.m_fxParent;
@@ -95,7 +95,7 @@ public class FXObjProto
     public FXObj InstantiateFX(Transform parent, Vector3 pos, Quaternion rot, bool activate)
     {
         FXObj fx = RetreiveFX();
-        if ((bool)fx)
+        if (fx)
         {
             fx.transform.parent = parent;
             fx.transform.localPosition = pos;

@@ -137,9 +137,9 @@ public class GameAnalytics : MonoBehaviourSingleton<GameAnalytics>
         // Needs two or more players and a positive score; otherwise avg or c - 1 would be zero.
         if (c > 1 && score > 0)
         {
-            float avg = (float)score / (float)c;
+            float avg = (float)score / c;
             // Best score over the average, scaled into [0;1], 0 is even, 1 is all the score on one player
-            scoresStDev = ((float)max / avg - 1) / (c - 1);
+            scoresStDev = (max / avg - 1) / (c - 1);
         }
 
         // Send analytics event

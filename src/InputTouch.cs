@@ -23,7 +23,7 @@ public class InputTouch : MonoBehaviourSingleton<InputTouch>
             m_eventSystem = GameObject.Find("EventSystem").GetComponent<EventSystem>();
         }
 
-        if ((bool)m_eventSystem)
+        if (m_eventSystem)
         {
             m_eventSystem.enabled = true;
         }
@@ -154,7 +154,7 @@ public class InputTouch : MonoBehaviourSingleton<InputTouch>
             PointerEventData pointerEventData = new PointerEventData(m_eventSystem);
             pointerEventData.position = pos;
             List<RaycastResult> list = new List<RaycastResult>();
-            if ((bool)m_eventSystem)
+            if (m_eventSystem)
             {
                 m_eventSystem.RaycastAll(pointerEventData, list);
             }

@@ -138,7 +138,7 @@ public class ItemsManager : MonoBehaviourSingleton<ItemsManager>
 	public Item SpawnItemAtPos(ItemType type, Vector3 pos, Transform parent)
 	{
 		m_itemUID++;
-		GameObject go = (GameObject) Instantiate(m_itemPrefabs[(int)type], pos, Quaternion.identity);
+		GameObject go = Instantiate(m_itemPrefabs[(int)type], pos, Quaternion.identity);
 		go.name = "item_" + Item.GetItemTypeName(type) + "_" + m_itemUID;
 		if (parent)
 		{
@@ -241,7 +241,7 @@ public class ItemsManager : MonoBehaviourSingleton<ItemsManager>
 		int arbitrayTopCount = 6;
 		// The spread widens with count: 1 item gives 0 and elevations of exactly 85 degrees, 4
 		// items give 0.5 and 72.5 to 85, and 7 or more give 1 and 60 to 85.
-		float dimminisheschance = Mathf.Min((float)(count - 1) / (float)arbitrayTopCount, 1f);
+		float dimminisheschance = Mathf.Min((float)(count - 1) / arbitrayTopCount, 1f);
 		float classicAngle = Mathf.Lerp(85f, 60f, dimminisheschance);
 
 		while (count-- > 0)

@@ -24,7 +24,7 @@ public class ModManager : MonoBehaviourSingleton<ModManager>
 	public void StartMod(string name)
 	{
 		ModBase modBase = FindMod(name);
-		if ((bool)modBase)
+		if (modBase)
 		{
 			modBase.OnStart();
 		}
@@ -33,7 +33,7 @@ public class ModManager : MonoBehaviourSingleton<ModManager>
 	public void StopMod(string name)
 	{
 		ModBase modBase = FindMod(name);
-		if ((bool)modBase)
+		if (modBase)
 		{
 			modBase.OnStop();
 		}

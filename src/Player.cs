@@ -664,7 +664,7 @@ public class Player : MonoBehaviour
             return;
 
         // Adjust move by style
-        ConfigDataControls controls = Config.instance.m_data.m_controls[(int)m_id];
+        ConfigDataControls controls = Config.instance.m_data.m_controls[m_id];
         float targetAngle = 0.0f;
         bool moveFree = controls.m_moveSmooth == 0;
         bool moveCross = controls.m_moveSmooth == 2;
