@@ -49,12 +49,9 @@ public class DebugMenu : MonoBehaviourSingleton<DebugMenu>
             GUI.skin.label = m_style;
             // The menu occupies the left third of the screen at full height.
             GUILayout.BeginArea(new Rect(0f, 0f, Screen.width / 3, Screen.height));
-            using (List<DebugMenuFunction>.Enumerator enumerator = m_functions.GetEnumerator())
+            foreach (DebugMenuFunction function in m_functions)
             {
-                while (enumerator.MoveNext())
-                {
-                    enumerator.Current();
-                }
+                function();
             }
 
             GUILayout.EndArea();

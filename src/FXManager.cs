@@ -16,19 +16,17 @@ public class FXManager : MonoBehaviourSingleton<FXManager>
     /// </summary>
     public void OnInit()
     {
-        FXObjProto[] fxProtos = m_fxProtos;
-        for (int i = 0; i < fxProtos.Length; i++)
+        foreach (FXObjProto proto in m_fxProtos)
         {
-            fxProtos[i].Init();
+            proto.Init();
         }
     }
 
     public void Reset()
     {
-        FXObjProto[] fxProtos = m_fxProtos;
-        for (int i = 0; i < fxProtos.Length; i++)
+        foreach (FXObjProto proto in m_fxProtos)
         {
-            fxProtos[i].Reset();
+            proto.Reset();
         }
     }
 
@@ -37,8 +35,7 @@ public class FXManager : MonoBehaviourSingleton<FXManager>
     /// </summary>
     public FXObjProto FindFXProto(string name)
     {
-        FXObjProto[] fxProtos = m_fxProtos;
-        foreach (FXObjProto proto in fxProtos)
+        foreach (FXObjProto proto in m_fxProtos)
         {
             if (proto.m_prefabFX.name == name)
             {
@@ -54,26 +51,22 @@ public class FXManager : MonoBehaviourSingleton<FXManager>
     /// </summary>
     public FXObj PlayFX(FXID fxid, bool activate = true)
     {
-        FXObj fx = m_fxProtos[(int)fxid].InstantiateFX(activate);
-        return fx;
+        return m_fxProtos[(int)fxid].InstantiateFX(activate);
     }
 
     public FXObj PlayFX(FXID fxid, Transform parent, bool activate = true)
     {
-        FXObj fx = m_fxProtos[(int)fxid].InstantiateFX(parent, Vector3.zero, Quaternion.identity, activate);
-        return fx;
+        return m_fxProtos[(int)fxid].InstantiateFX(parent, Vector3.zero, Quaternion.identity, activate);
     }
 
     public FXObj PlayFX(FXID fxid, Transform parent, Vector3 pos, bool activate = true)
     {
-        FXObj fx = m_fxProtos[(int)fxid].InstantiateFX(parent, pos, Quaternion.identity, activate);
-        return fx;
+        return m_fxProtos[(int)fxid].InstantiateFX(parent, pos, Quaternion.identity, activate);
     }
 
     public FXObj PlayFX(FXID fxid, Vector3 pos, bool activate = true)
     {
-        FXObj fx = m_fxProtos[(int)fxid].InstantiateFX(m_fxParent, pos, Quaternion.identity, activate);
-        return fx;
+        return m_fxProtos[(int)fxid].InstantiateFX(m_fxParent, pos, Quaternion.identity, activate);
     }
 
     /// <summary>
@@ -81,8 +74,7 @@ public class FXManager : MonoBehaviourSingleton<FXManager>
     /// </summary>
     public FXObj PlayFX(FXID fxid, Vector3 pos, Vector3 dir, bool activate = true)
     {
-        FXObj fx = m_fxProtos[(int)fxid].InstantiateFX(m_fxParent, pos, Quaternion.FromToRotation(Vector3.forward, dir), activate);
-        return fx;
+        return m_fxProtos[(int)fxid].InstantiateFX(m_fxParent, pos, Quaternion.FromToRotation(Vector3.forward, dir), activate);
     }
 
     public void PlayFocus(Vector3 pos, Color color)

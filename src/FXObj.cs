@@ -41,7 +41,7 @@ public class FXObj : MonoBehaviour
 
     public virtual void Activate()
     {
-        base.gameObject.SetActive(true);
+        gameObject.SetActive(true);
     }
 
     public virtual void Play()
@@ -93,7 +93,7 @@ public class FXObj : MonoBehaviour
 
     public void Detach()
     {
-        base.transform.parent = null;
+        transform.parent = null;
     }
 
     public void DestroyFX()
@@ -106,7 +106,7 @@ public class FXObj : MonoBehaviour
         }
         else
         {
-            Object.Destroy(base.gameObject);
+            Object.Destroy(gameObject);
         }
     }
 
@@ -115,6 +115,6 @@ public class FXObj : MonoBehaviour
     /// </summary>
     public void DestroyNow()
     {
-        Object.Destroy(base.gameObject);
+        Object.Destroy(gameObject);
     }
 }

@@ -11,10 +11,9 @@ public class ModManager : MonoBehaviourSingleton<ModManager>
 
 	private void InitAllMods()
 	{
-        ModBase[] mods = m_mods;
-        for (int i = 0; i < mods.Length; i++)
+        foreach (ModBase modBase in m_mods)
         {
-            mods[i].OnInit();
+            modBase.OnInit();
         }
     }
 
@@ -41,8 +40,7 @@ public class ModManager : MonoBehaviourSingleton<ModManager>
 
 	public ModBase FindMod(string name)
 	{
-        ModBase[] mods = m_mods;
-        foreach (ModBase modBase in mods)
+        foreach (ModBase modBase in m_mods)
         {
             // Matches on the GameObject name, so duplicate names resolve to the first in the
             // array.
@@ -57,8 +55,7 @@ public class ModManager : MonoBehaviourSingleton<ModManager>
 
 	public void OnUpdate()
 	{
-        ModBase[] mods = m_mods;
-        foreach (ModBase modBase in mods)
+        foreach (ModBase modBase in m_mods)
         {
             if (modBase.m_running)
             {

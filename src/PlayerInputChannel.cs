@@ -109,7 +109,7 @@ public class PlayerInputChannel
         {
             // A nonzero second stick overrides the first stick's move values.
             horz = Input.GetAxis(prefix + m_mapping.m_keys[4]);
-            if (horz != 0.0f && horz != 0.0f)
+            if (horz != 0.0f)
             {
                 m_actions[PlayerAction.MoveH].m_status = true;
                 m_actions[PlayerAction.MoveH].m_analog = horz;
