@@ -111,14 +111,14 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
         // A half-deflection dead zone; Y below -0.5 maps to down, so the axis is positive upward.
         if (axisX < -0.5f)
         {
-            int index = 4;
+            int index = (int)MenuAction.Left;
             m_actions[index].m_status = true;
             m_actions[index].m_source = j;
             result = true;
         }
         else if (axisX > 0.5f)
         {
-            int index = 5;
+            int index = (int)MenuAction.Right;
             m_actions[index].m_status = true;
             m_actions[index].m_source = j;
             result = true;
@@ -127,14 +127,14 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
         float axisY = Input.GetAxis(text + "StickLY");
         if (axisY < -0.5f)
         {
-            int index = 7;
+            int index = (int)MenuAction.Down;
             m_actions[index].m_status = true;
             m_actions[index].m_source = j;
             result = true;
         }
         else if (axisY > 0.5f)
         {
-            int index = 6;
+            int index = (int)MenuAction.Up;
             m_actions[index].m_status = true;
             m_actions[index].m_source = j;
             result = true;
@@ -142,7 +142,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
 
         if (Input.GetButton(text + "ButtonA"))
         {
-            int index = 0;
+            int index = (int)MenuAction.A;
             m_actions[index].m_status = true;
             m_actions[index].m_source = j;
             result = true;
@@ -150,7 +150,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
 
         if (Input.GetButton(text + "ButtonB"))
         {
-            int index = 1;
+            int index = (int)MenuAction.B;
             m_actions[index].m_status = true;
             m_actions[index].m_source = j;
             result = true;
@@ -158,7 +158,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
 
         if (Input.GetButton(text + "ButtonX"))
         {
-            int index = 2;
+            int index = (int)MenuAction.X;
             m_actions[index].m_status = true;
             m_actions[index].m_source = j;
             result = true;
@@ -166,7 +166,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
 
         if (Input.GetButton(text + "ButtonY"))
         {
-            int index = 3;
+            int index = (int)MenuAction.Y;
             m_actions[index].m_status = true;
             m_actions[index].m_source = j;
             result = true;
@@ -174,7 +174,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
 
         if (Input.GetButton(text + "ButtonStart"))
         {
-            int index = 8;
+            int index = (int)MenuAction.Start;
             m_actions[index].m_status = true;
             m_actions[index].m_source = j;
             result = true;
@@ -193,7 +193,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
         }
         if (Input.GetKey(KeyCode.LeftArrow))
         {
-            int index = 4;
+            int index = (int)MenuAction.Left;
             m_actions[index].m_status = true;
             m_actions[index].m_source = 4;
             result = true;
@@ -201,7 +201,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
 
         if (Input.GetKey(KeyCode.RightArrow))
         {
-            int index = 5;
+            int index = (int)MenuAction.Right;
             m_actions[index].m_status = true;
             m_actions[index].m_source = 4;
             result = true;
@@ -209,7 +209,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
 
         if (Input.GetKey(KeyCode.UpArrow))
         {
-            int index = 6;
+            int index = (int)MenuAction.Up;
             m_actions[index].m_status = true;
             m_actions[index].m_source = 4;
             result = true;
@@ -217,7 +217,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
 
         if (Input.GetKey(KeyCode.DownArrow))
         {
-            int index = 7;
+            int index = (int)MenuAction.Down;
             m_actions[index].m_status = true;
             m_actions[index].m_source = 4;
             result = true;
@@ -225,7 +225,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
 
         if (Input.GetKey(KeyCode.Return))
         {
-            int index = 0;
+            int index = (int)MenuAction.A;
             m_actions[index].m_status = true;
             m_actions[index].m_source = 4;
             result = true;
@@ -233,11 +233,11 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
 
         if (Input.GetKey(KeyCode.Escape))
         {
-            int index = 1;
+            int index = (int)MenuAction.B;
             m_actions[index].m_status = true;
             m_actions[index].m_source = 4;
             // Escape triggers both back and start.
-            index = 8;
+            index = (int)MenuAction.Start;
             m_actions[index].m_status = true;
             m_actions[index].m_source = 4;
             result = true;
@@ -245,7 +245,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
 
         if (Input.GetKey(KeyCode.X))
         {
-            int index = 2;
+            int index = (int)MenuAction.X;
             m_actions[index].m_status = true;
             m_actions[index].m_source = 4;
             result = true;
@@ -253,7 +253,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
 
         if (Input.GetKey(KeyCode.Y))
         {
-            int index = 3;
+            int index = (int)MenuAction.Y;
             m_actions[index].m_status = true;
             m_actions[index].m_source = 4;
             result = true;

@@ -3,7 +3,7 @@ using UnityEngine;
 public class InputPlayers : MonoBehaviourSingleton<InputPlayers>
 {
 	[System.NonSerialized]
-	public PlayerInputChannel[] m_channels = new PlayerInputChannel[4];
+	public PlayerInputChannel[] m_channels = new PlayerInputChannel[Game.PlayersCount];
 	public PlayerActionMapping[] m_mappings;
 
 	private string[] m_joysticks;

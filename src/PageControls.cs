@@ -45,7 +45,7 @@ public class PageControls : PageBase
         InputPlayers.instance.CheckAllChannelsConnections(true);
 
         // set all panels
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < Game.PlayersCount; i++)
         {
             // SetPanel also places the selection frame, so it runs for every panel to hide the
             // frame on the unfocused ones.
@@ -65,7 +65,7 @@ public class PageControls : PageBase
         base.OnGainFocus();
 
         // make all panels visible again (they could've dissapear while detecting player controls)
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < Game.PlayersCount; i++)
         {
             // OnDetectControl hides the unfocused panels before opening the detect page; this
             // shows them again once focus returns.
@@ -94,11 +94,11 @@ public class PageControls : PageBase
 
         // refresh all panels that needing connection updates
         if (InputPlayers.instance.CheckAllChannelsConnections(false))
-            for (var i = 0; i < 4; i++)
+            for (var i = 0; i < Game.PlayersCount; i++)
                 SetPanelConnection(i);
 
         // check all shake preview animations (if there are connected controls)
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < Game.PlayersCount; i++)
             ShakeControl(i);
     }
 
@@ -287,7 +287,7 @@ public class PageControls : PageBase
     public void OnDetectControl()
     {
         // hide all panels, but focus one
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < Game.PlayersCount; i++)
         {
             var panel = transform.FindChild("PlayerControls" + (i + 1));
             panel.gameObject.SetActive(m_focusPanel == i);
@@ -433,7 +433,7 @@ public class PageControls : PageBase
     public static void ApplyAllPlayerConfigs()
     {
         // apply all player controls configurations
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < Game.PlayersCount; i++)
             ApplyPlayerConfig(i);
     }
 

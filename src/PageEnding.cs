@@ -139,7 +139,7 @@ public class PageEnding : PageBase
         SetNavigatorActive(true);
 
         // hide score bar
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < Game.PlayersCount; i++)
             ActivateScore(i, false);
     }
 
@@ -161,7 +161,7 @@ public class PageEnding : PageBase
 
     private void ClearScene()
     {
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < Game.PlayersCount; i++)
         {
             // Destroy removes the player at the end of the frame, so it stays findable for the
             // rest of this frame.
@@ -202,7 +202,7 @@ public class PageEnding : PageBase
     {
         // activate player chests and save references
 
-        m_chests = new EndChest[4];
+        m_chests = new EndChest[Game.PlayersCount];
 
         var actives = Game.instance.GetActivePlayersList();
 
@@ -456,7 +456,7 @@ public class PageEnding : PageBase
 
     private void ActivateScoreCounters(bool active)
     {
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < Game.PlayersCount; i++)
             ActivateScoreCounter(i, active && Game.instance.IsPlayerActive(i));
     }
 
@@ -466,7 +466,7 @@ public class PageEnding : PageBase
     {
         transform.FindChild("Bar").gameObject.SetActive(true);
 
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < Game.PlayersCount; i++)
         {
             ActivateScore(i, Game.instance.IsPlayerActive(i));
             ActivateScoreCounter(i, false);
@@ -650,7 +650,7 @@ public class PageEnding : PageBase
 
     private void HideBadges()
     {
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < Game.PlayersCount; i++)
             HideBadge(i);
     }
 
@@ -679,7 +679,7 @@ public class PageEnding : PageBase
     private void HideReorderedPlayers()
     {
         // Players whose place changed are moved 100 units below the origin, out of sight.
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < Game.PlayersCount; i++)
             if (Game.instance.IsPlayerActive(i) && Game.instance.GetPlayerProfile(i).m_place != Game.instance.GetPlayerProfile(i).m_placeOld)
                 Game.instance.GetPlayer(i).transform.position = -Vector3.up * 100f;
     }
@@ -720,7 +720,7 @@ public class PageEnding : PageBase
         Transform focus = Game.instance.m_sceneAccess.Find("PlayersFocus" + num).transform;
 
         // change spawns positions to match the winner spawn point and new ring formation setup
-        for (var i = 0; i < 4; i++)
+        for (var i = 0; i < Game.PlayersCount; i++)
         {
             var ext_spawn = focus.FindChild("PlayerSpawn" + (i + 1));
             // Each spawner and chest is moved onto the focus layout's matching point, so players

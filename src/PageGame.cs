@@ -160,7 +160,7 @@ public class PageGame : PageBase
 	private bool UpdatePlayersRespawn()
 	{
 		bool somethingChanged = false;
-		for (int playerIdx = 0; playerIdx < 4; ++playerIdx)
+		for (int playerIdx = 0; playerIdx < Game.PlayersCount; ++playerIdx)
 		{
 			if (Game.instance.IsPlayerActive(playerIdx))
 			{
@@ -187,7 +187,7 @@ public class PageGame : PageBase
 	private bool UpdatePlayersJoin()
 	{
 		bool somethingChanged = false;
-		for (int playerIdx = 0; playerIdx < 4; ++playerIdx)
+		for (int playerIdx = 0; playerIdx < Game.PlayersCount; ++playerIdx)
 		{
 			if (Game.instance.IsPlayerActive(playerIdx))
 			{
@@ -226,7 +226,7 @@ public class PageGame : PageBase
 
 	private void SpawnPlayers()
 	{
-		for (int playerIdx = 0; playerIdx < 4; ++playerIdx)
+		for (int playerIdx = 0; playerIdx < Game.PlayersCount; ++playerIdx)
 		{
 			if (Game.instance.IsPlayerActive(playerIdx))
 			{
@@ -282,7 +282,7 @@ public class PageGame : PageBase
 			}
 
 			bool hasPlayer = false;
-			for (int idx = 0; idx < 4; ++idx)
+			for (int idx = 0; idx < Game.PlayersCount; ++idx)
 			{
 				if (Game.instance.IsPlayerActive(idx))
 				{

@@ -411,13 +411,13 @@ public class Player : MonoBehaviour
         {
             m_pushTimer -= Time.deltaTime;
             m_character.ForceRotation(m_pushLookAt);
-            m_character.Action(5);
+            m_character.Action((int)GFCharacterBase.StanceAction.Push);
         }
         else if (CanPush() && (m_inputChannel.m_actions[(int)PlayerInput.BottomRight].JustPressed()))
         {
             // Player slots are fixed at 0 to 3, and every active player in range is affected by
             // one press.
-            for (int p = 0; p < 4; ++p)
+            for (int p = 0; p < Game.PlayersCount; ++p)
                 if (p != m_id && Game.instance.IsPlayerActive(p))
                 {
                     Player targetPlayer = Game.instance.GetPlayer(p);
@@ -494,7 +494,7 @@ public class Player : MonoBehaviour
         m_pushLookAt = dir;
         m_pushTimer = PushDuration;
         m_character.ForceRotation(m_pushLookAt);
-        m_character.Action(5);
+        m_character.Action((int)GFCharacterBase.StanceAction.Push);
 
         // On a knockdown the pusher also slides forward after the target.
         if (knockdown)
@@ -564,11 +564,11 @@ public class Player : MonoBehaviour
             if (m_pullTimer < 0.0f)
                 m_pullAfterTimer = PullAfterDuration;
             m_character.ForceRotation(m_pushLookAt);
-            m_character.Action(5);
+            m_character.Action((int)GFCharacterBase.StanceAction.Push);
         }
         else if (CanPull() && (m_inputChannel.m_actions[(int)PlayerInput.BottomLeft].JustPressed()))
         {
-            for (int p = 0; p < 4; ++p)
+            for (int p = 0; p < Game.PlayersCount; ++p)
                 if (p != m_id && Game.instance.IsPlayerActive(p))
                 {
                     Player targetPlayer = Game.instance.GetPlayer(p);
@@ -609,7 +609,7 @@ public class Player : MonoBehaviour
         }
 
         m_character.ForceRotation(m_pushLookAt);
-        m_character.Action(5);
+        m_character.Action((int)GFCharacterBase.StanceAction.Push);
     }
 
     void Pull(Vector3 dir, float force, int pulledAggressorId)
@@ -640,7 +640,7 @@ public class Player : MonoBehaviour
         // Holding both buttons dances, but the same presses can also trigger pick/drop, push or
         // pull earlier in the frame.
         if (CanDance() && m_inputChannel.m_actions[(int)PlayerInput.BottomRight].m_status && m_inputChannel.m_actions[(int)PlayerInput.BottomLeft].m_status)
-            m_character.Action(1);
+            m_character.Action((int)GFCharacterBase.StanceAction.Dance1);
     }
 
     void UpdateLocomotion()
