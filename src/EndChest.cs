@@ -143,13 +143,13 @@ public class EndChest : MonoBehaviour
         float oy = Mathf.Max(1.6f, hy + 0.25f + 0.20f);
         float oz = UnityEngine.Random.Range(-0.0f, 0.0f);
         Vector3 spawnPos = transform.position + transform.right * ox + transform.up * oy + transform.forward * oz;
-        Item item1 = ItemsManager.instance.SpawnItemAtPos(itemType, spawnPos, null);
-        item1.m_inMenu = true;
-        item1.transform.localScale = new Vector3(0.25f, 0.25f, 0.25f);
-        item1.transform.up = transform.up;
-        item1.ThrowUp(-transform.up * 2);
-        item1.m_gravityScale = 5;
-        m_items.Add(item1);
+        Item spawnedItem = ItemsManager.instance.SpawnItemAtPos(itemType, spawnPos, null);
+        spawnedItem.m_inMenu = true;
+        spawnedItem.transform.localScale = new Vector3(0.25f, 0.25f, 0.25f);
+        spawnedItem.transform.up = transform.up;
+        spawnedItem.ThrowUp(-transform.up * 2);
+        spawnedItem.m_gravityScale = 5;
+        m_items.Add(spawnedItem);
 
         // Update chest value
         m_treasureValue += Item.GetItemTypeValue(itemType);

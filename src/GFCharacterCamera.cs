@@ -63,9 +63,9 @@ public class GFCharacterCamera : MonoBehaviour
         angleV += Mathf.Clamp(Input.GetAxis("MouseY"), -1f, 1f) * verticalAimingSpeed * Time.deltaTime;
 
         // controller normal rotation
-        string P = "P" + ((m_playerIndex + 1).ToString());
-        angleH += Mathf.Clamp(Input.GetAxis(P + "CamH"), -1f, 1f) * horizontalAimingSpeed * Time.deltaTime;
-        angleV += Mathf.Clamp(Input.GetAxis(P + "CamV"), -1f, 1f) * verticalAimingSpeed * Time.deltaTime;
+        string ctrl = "P" + ((m_playerIndex + 1).ToString());
+        angleH += Mathf.Clamp(Input.GetAxis(ctrl + "CamH"), -1f, 1f) * horizontalAimingSpeed * Time.deltaTime;
+        angleV += Mathf.Clamp(Input.GetAxis(ctrl + "CamV"), -1f, 1f) * verticalAimingSpeed * Time.deltaTime;
 
         // Pitch stays between -60 and 30 degrees.
         angleV = Mathf.Clamp(angleV, minVerticalAngle, maxVerticalAngle);

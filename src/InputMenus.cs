@@ -105,9 +105,9 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
     private bool HandleJoystick(int j)
     {
         // Axis names such as "J1StickLX" must exist in the project's Input settings.
-        string text = $"J{j + 1}";
+        string prefix = $"J{j + 1}";
         bool result = false;
-        float axisX = Input.GetAxis(text + "StickLX");
+        float axisX = Input.GetAxis(prefix + "StickLX");
         // A half-deflection dead zone; Y below -0.5 maps to down, so the axis is positive upward.
         if (axisX < -0.5f)
         {
@@ -124,7 +124,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
             result = true;
         }
 
-        float axisY = Input.GetAxis(text + "StickLY");
+        float axisY = Input.GetAxis(prefix + "StickLY");
         if (axisY < -0.5f)
         {
             int index = (int)MenuAction.Down;
@@ -140,7 +140,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
             result = true;
         }
 
-        if (Input.GetButton(text + "ButtonA"))
+        if (Input.GetButton(prefix + "ButtonA"))
         {
             int index = (int)MenuAction.A;
             m_actions[index].m_status = true;
@@ -148,7 +148,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
             result = true;
         }
 
-        if (Input.GetButton(text + "ButtonB"))
+        if (Input.GetButton(prefix + "ButtonB"))
         {
             int index = (int)MenuAction.B;
             m_actions[index].m_status = true;
@@ -156,7 +156,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
             result = true;
         }
 
-        if (Input.GetButton(text + "ButtonX"))
+        if (Input.GetButton(prefix + "ButtonX"))
         {
             int index = (int)MenuAction.X;
             m_actions[index].m_status = true;
@@ -164,7 +164,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
             result = true;
         }
 
-        if (Input.GetButton(text + "ButtonY"))
+        if (Input.GetButton(prefix + "ButtonY"))
         {
             int index = (int)MenuAction.Y;
             m_actions[index].m_status = true;
@@ -172,7 +172,7 @@ public class InputMenus : MonoBehaviourSingleton<InputMenus>
             result = true;
         }
 
-        if (Input.GetButton(text + "ButtonStart"))
+        if (Input.GetButton(prefix + "ButtonStart"))
         {
             int index = (int)MenuAction.Start;
             m_actions[index].m_status = true;

@@ -125,7 +125,7 @@ public class PlayerInputChannel
         // Repete
         for (int i = 0; i < PlayerAction.Count; i++)
         {
-            bool jackJohnson = false; // annoying connected flag is annoying
+            bool justPressed = false; // annoying connected flag is annoying
 
             // On a press or release both timers restart, and statusRep follows the status for this
             // frame.
@@ -134,7 +134,7 @@ public class PlayerInputChannel
                 m_actions[i].m_time = Time.time;
                 m_actions[i].m_timeRep = Time.time;
                 m_actions[i].m_statusRep = m_actions[i].m_status;
-                jackJohnson |= m_actions[i].m_status;
+                justPressed |= m_actions[i].m_status;
             }
             else if (m_actions[i].m_status && Time.time - m_actions[i].m_timeRep > TimeRep)
             {
@@ -144,7 +144,7 @@ public class PlayerInputChannel
                 m_actions[i].m_statusRep = true;
             }
             // Any fresh press marks the channel connected; nothing here sets it back to 0.
-            if (jackJohnson)
+            if (justPressed)
             {
                 m_connected = 1;
             }
